@@ -369,7 +369,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     }
 
     /// <summary>Restores one player's saved appearance from the immutable vanilla snapshot.</summary>
-    private void RevertAvatar(string id, Player player, string who, PersistentPlayerDataService service)
+    private void RevertAvatar(string id, Photon.Realtime.Player player, string who, PersistentPlayerDataService service)
     {
         if (!_avatarOriginals.TryGetValue(id, out var snap))
             return;

@@ -386,7 +386,7 @@ namespace RollOfTheScout
                 {
                     continue;
                 }
-                if (perk.Category == PerkCategory.Creepy && !creepyEnabled)
+                if (IsCreepyPerk(perk) && !creepyEnabled)
                 {
                     continue;
                 }
@@ -591,11 +591,6 @@ namespace RollOfTheScout
             {
                 return;
             }
-            if (!PerkModeReplacesClass())
-            {
-                return;
-            }
-
             // 诊断：每 10 秒统计一次还没抽出词条的角色
             if (Time.time >= _perkDiagAt)
             {

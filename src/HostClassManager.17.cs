@@ -362,7 +362,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
 
     private sealed class AvatarSnapshot
     {
-        public Player Player;
+        public Photon.Realtime.Player Player;
         public CharacterCustomizationData Data;
         public CharacterCustomizationData Applied;
     }

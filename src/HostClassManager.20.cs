@@ -66,7 +66,7 @@ namespace RollOfTheScout
                     // Random.Range with int arguments excludes the upper bound, so every index
                     // from 0 to 3 can be drawn.
                     string clip = Emotes[UnityEngine.Random.Range(0, Emotes.Length)];
-                    Instance.PerkForceEmote(character, clip, playBackflipSfx: true);
+                    Instance.PerkForceEmote(character, clip, succeeded: true);
                 }
             }
         }
@@ -88,7 +88,7 @@ namespace RollOfTheScout
                 // key.
                 if (PerkIsDay() && !PerkInShadow(character) && Due(key, dt, 5f))
                 {
-                    HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Hot, 2.5f);
+                    HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Hot, 0.025f);
                 }
             }
         }
@@ -128,7 +128,7 @@ namespace RollOfTheScout
                 }
                 // The backflip is forced wherever the egg went, with the backflip sound turned
                 // off.
-                Instance.PerkForceEmote(character, PerkEmoteBackflip, playBackflipSfx: false);
+                Instance.PerkForceEmote(character, PerkEmoteBackflip, succeeded: false);
                 Plugin.Log.LogInfo((object)("[RollOfTheScout] 林安的祝福：" + Nick(character) + " 获得大大蛋，并被迫做了一个失败的后空翻。"));
             }
         }
@@ -148,7 +148,7 @@ namespace RollOfTheScout
                 // Hunger is checked at most once per Due period of 1 s. A value of exactly 25 is
                 // kept; only values strictly above it are reset, so hunger can sit above 25 until
                 // the next check.
-                if (!Due(key, dt, 1f) || HostApi.GetStatus(character, CharacterAfflictions.STATUSTYPE.Hunger) <= 25f)
+                if (!Due(key, dt, 1f) || HostApi.GetStatus(character, CharacterAfflictions.STATUSTYPE.Hunger) <= 0.25f)
                 {
                     return;
                 }

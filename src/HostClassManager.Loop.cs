@@ -74,7 +74,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 {
                     if (_ledger.GetClass(c) != ClassType.Explorer) continue;
                     if (IsDead(c)) continue;
-                    GrantSprint(c, "高代谢", requireCooldown: true, drowsyClear: -1f);
+                    GrantSprint(c, "高代谢", true, -1f);
                 }
             }
         }
@@ -705,8 +705,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 // The guard is set before GrantSprint, so a grant turned away by its cooldown
                 // still blocks retries for hamSprC seconds.
                 _hamsterSprintGuardUntil[hid] = Time.time + hamSprC;
-                GrantSprint(c, "我全都要", requireCooldown: true,
-                    drowsyClear: ModConfig.Hamster.SprintDrowsyClearAmount.Value);
+                GrantSprint(c, "我全都要", true,
+                    ModConfig.Hamster.SprintDrowsyClearAmount.Value);
                 Plugin.Log.LogInfo($"[RollOfTheScout] 我全都要：{Nick(c)} 负重 {w * 100f:0.#} ≥ {hamTh * 100f:0.#}，续发一次加速。");
             }
         }

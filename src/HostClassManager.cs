@@ -763,7 +763,7 @@ namespace RollOfTheScout
                 if (!UnityEngine.Mathf.Approximately(modifier, 0f)) HostApi.ApplyStatus(owner, CharacterAfflictions.STATUSTYPE.Curse, modifier);
                 // Petrify is applied only when positive. It depends on deaths alone, with no
                 // reduction for survivors.
-                if (stoneInc > 0f) HostApi.ApplyStatus(owner, CharacterAfflictions.STATUSTYPE.Petrified, stoneInc);
+                if (stoneInc > 0f) HostApi.ApplyStatus(owner, CharacterAfflictions.STATUSTYPE.Petrify, stoneInc);
                 Plugin.Log.LogInfo("[RollOfTheScout] 圣洁：死亡 " + dead + " 人 / 存活 " + alive + " 人（" + (includeSelf ? "含" : "不含") + "领袖） → " +
                     Nick(owner) + " 诅咒" + modifier.ToString("+0.###;-0.###;+0") + "、石化+" + stoneInc.ToString("0.###"));
             }

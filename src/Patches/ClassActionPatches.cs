@@ -143,7 +143,7 @@ namespace RollOfTheScout.Patches
                 // the original method ran.
                 __state = HostClassManager.IsDowned(target)
                     ? HostClassManager.MilesGemUsage.FeedDowned
-                    : HostClassManager.MilesGemUsage.FeedActive;
+                    : HostClassManager.MilesGemUsage.FeedNormal;
                 // Non-gem items still get a usage state here, but Snapshot ignores them and
                 // Postfix filters them out by name.
                 MilesGemUsePatch.Snapshot(__instance);
