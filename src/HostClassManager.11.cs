@@ -445,9 +445,9 @@ namespace RollOfTheScout
         /// </summary>
         private void PublishClassSnapshot()
         {
-            // Nothing is sent until the ledger has entries and at least one active character has
-            // an owner.
-            if (_ledger.Count == 0)
+            // Nothing is sent until the ledger or the perks have entries and at least one active
+            // character has an owner.
+            if (_ledger.Count == 0 && _perks.Count == 0)
             {
                 return;
             }
@@ -746,7 +746,7 @@ namespace RollOfTheScout
             bool wantPanel = ClassListVisible()
                              && ModConfig.General.Enabled.Value
                              && (PerkModeReplacesClass()
-                                 ? _perks.Count > 0
+                                 ? _perks.Count > 0 || _remotePerkSources.Count > 0
                                  : (PhotonNetwork.IsMasterClient
                                      ? _ledger.Count > 0
                                      : _hasRemoteSnapshot));
@@ -899,7 +899,7 @@ namespace RollOfTheScout
             }
             if (PerkModeReplacesClass())
             {
-                if (_perks.Count == 0)
+                if (_perks.Count == 0 && _remotePerkSources.Count == 0)
                 {
                     return;
                 }

@@ -649,7 +649,7 @@ namespace RollOfTheScout
 
 
 
-            GameObject wormObj = HostApi.SpawnItemAtFeet(qu, "EarlyWorm");
+            GameObject wormObj = HostApi.SpawnItemAtFeet(qu, "EarlyWorm")?.gameObject;
 
             if (wormObj == null)
 

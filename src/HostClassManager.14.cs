@@ -341,7 +341,7 @@ namespace RollOfTheScout
             if (rec != null)
             {
                 if (rec.GroundItems == null) rec.GroundItems = new List<GameObject>();
-                rec.GroundItems.Add(ground);
+                rec.GroundItems.Add(ground.gameObject);
             }
             Plugin.Log.LogInfo($"[RollOfTheScout] {reason}：{Nick(p)} 物品栏已满，{prefabName} 已在脚下生成。");
         }

@@ -33,7 +33,7 @@ namespace RollOfTheScout
             {
                 return -1;                      // 当前版本没这套 API，别每轮白试
             }
-            Player photonPlayer = character.photonView != null ? character.photonView.Owner : null;
+            Photon.Realtime.Player photonPlayer = character.photonView != null ? character.photonView.Owner : null;
             if (photonPlayer == null)
             {
                 return 0;                       // 玩家还没完全装进来，等下次
@@ -971,6 +971,16 @@ namespace RollOfTheScout
         private List<string> BuildPerkListLines()
         {
             List<string> lines = new List<string>();
+            if (!PhotonNetwork.IsMasterClient)
+            {
+                // 客机：用房主广播的天赋来源（种类 6），格式与房主一致。
+                foreach (KeyValuePair<int, string> entry in _remotePerkSources)
+                {
+                    Photon.Realtime.Player player = PhotonNetwork.CurrentRoom != null ? PhotonNetwork.CurrentRoom.GetPlayer(entry.Key) : null;
+                    lines.Add((player != null ? player.NickName : "#" + entry.Key) + "：" + entry.Value.Replace("、", "？，") + "？");
+                }
+                return lines;
+            }
             if (_perks.Count == 0)
             {
                 return lines;

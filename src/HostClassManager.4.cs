@@ -128,7 +128,7 @@ namespace RollOfTheScout
         /// </summary>
         static string Nick(Character character)
         {
-            Player player = character != null && character.photonView != null
+            Photon.Realtime.Player player = character != null && character.photonView != null
                             ? character.photonView.Owner
                             : null;
             return player == null ? "?" : player.NickName;

@@ -173,7 +173,7 @@ namespace RollOfTheScout
             ShowToast("和平？：" + Nick(pacifist) + " 踢空");
         }
 
-        public Character FindCharacterOfPlayer(Player owner)
+        public Character FindCharacterOfPlayer(Photon.Realtime.Player owner)
         {
             if (owner == null)
             {

@@ -12,6 +12,31 @@ namespace RollOfTheScout
 
         public partial class CookConfig
         {
+            public ConfigEntry<bool> Enabled { get; private set; }
+            public ConfigEntry<int> MaxPlayers { get; private set; }
+            public ConfigEntry<int> MinPlayers { get; private set; }
+            public ConfigEntry<int> Weight { get; private set; }
+            public ConfigEntry<int> InitialStoveCount { get; private set; }
+            public ConfigEntry<float> StoveIntervalSeconds { get; private set; }
+            public ConfigEntry<int> StoveCountPerInterval { get; private set; }
+            public ConfigEntry<float> SupportRadius { get; private set; }
+            public ConfigEntry<float> FoodIntervalSeconds { get; private set; }
+            public ConfigEntry<string> FoodPool { get; private set; }
+            public ConfigEntry<float> SupplyRadius { get; private set; }
+            public ConfigEntry<float> SupplyHungerReduce { get; private set; }
+            public ConfigEntry<float> SupplyStamina { get; private set; }
+            public ConfigEntry<float> SafetyHungerReduce { get; private set; }
+            public ConfigEntry<float> SafetyInjuryReduce { get; private set; }
+            public ConfigEntry<float> SafetyStamina { get; private set; }
+            public ConfigEntry<float> StressInjury { get; private set; }
+            public ConfigEntry<float> StressPoison { get; private set; }
+            public ConfigEntry<float> StressDrowsy { get; private set; }
+            public ConfigEntry<float> StressRadius { get; private set; }
+            public ConfigEntry<float> StressIntervalSeconds { get; private set; }
+            public ConfigEntry<float> StressHungerThreshold { get; private set; }
+            public ConfigEntry<float> StressDrowsyPerTick { get; private set; }
+            public ConfigEntry<string> StressBlacklist { get; private set; }
+
             /// <summary>
             /// The first two strings are the section and the key, which identify each saved value
             /// in the BepInEx config file. Renaming a key leaves players' stored value behind and
@@ -450,6 +475,89 @@ namespace RollOfTheScout
             public ConfigEntry<int> MinPlayers { get; private set; }
             public ConfigEntry<int> Weight { get; private set; }
             public ConfigEntry<int> InstrumentNoChangeWeight { get; private set; }
+            public ConfigEntry<float> FrailInitCurse { get; private set; }
+            public ConfigEntry<float> InstrumentIntervalSeconds { get; private set; }
+            public ConfigEntry<float> BugleExtraStamina { get; private set; }
+            public ConfigEntry<float> ScoutmasterExtraStamina { get; private set; }
+            public ConfigEntry<float> MagicExtraStamina { get; private set; }
+            public ConfigEntry<float> GroupIntervalSeconds { get; private set; }
+            public ConfigEntry<float> GroupRadius { get; private set; }
+            public ConfigEntry<float> GroupExtraStamina { get; private set; }
+            public ConfigEntry<float> GroupClearDrowsy { get; private set; }
+            public ConfigEntry<float> GroupRadiusBonus { get; private set; }
+            public ConfigEntry<float> GroupRadiusBonusCap { get; private set; }
+            public ConfigEntry<float> BlowRadius { get; private set; }
+            public ConfigEntry<float> BlowExtraStamina { get; private set; }
+            public ConfigEntry<float> BlowCooldown { get; private set; }
+            public ConfigEntry<float> HornSelfExtraStamina { get; private set; }
+            public ConfigEntry<int> DrowsyEveryBlows { get; private set; }
+            public ConfigEntry<float> DrowsyPerBlows { get; private set; }
+            public ConfigEntry<bool> TransferEnabled { get; private set; }
+            public ConfigEntry<string> TransferItems { get; private set; }
+            public ConfigEntry<float> TransferIntervalSeconds { get; private set; }
+            public ConfigEntry<float> TransferRadius { get; private set; }
+            public ConfigEntry<int> TransferStreakRequired { get; private set; }
+            public ConfigEntry<float> TransferChance { get; private set; }
+
+            public void Initialize(ConfigFile config)
+            {
+                // 基础。
+                Enabled = BindL(config, "乐队成员", "启用职业", true,
+                    "是否启用「乐队成员」职业。");
+                MaxPlayers = BindL(config, "乐队成员", "最大人数", 1,
+                    "本局最多分配多少名乐队成员。0 = 不限制。默认 1。");
+                MinPlayers = BindL(config, "乐队成员", "最小人数", 0,
+                    "本局至少分配多少名乐队成员（用于随机分配时优先补齐）。默认 0。");
+                Weight = BindL(config, "乐队成员", "抽取权重", 10,
+                    "随机分配时「乐队成员」被抽中的权重。默认 10。");
+
+                FrailInitCurse = BindL(config, "乐队成员", "体弱-初始诅咒", 0.2f,
+                    "【体弱】开局初始诅咒（0.20 = 20 点）。设为 0 关闭。");
+                InstrumentIntervalSeconds = BindL(config, "乐队成员", "乐器-间隔", 30f,
+                    "【乐器】每隔多少秒按物品栏里的小号 / 号角 / 友谊喇叭结算额外体力；三种齐全再获得一次加速（秒）。设为 0 关闭。");
+                BugleExtraStamina = BindL(config, "乐队成员", "乐器-小号额外体力", 0.05f,
+                    "【乐器】每把小号 Bugle 每次带来的额外体力（0.05 = 5 点）。");
+                ScoutmasterExtraStamina = BindL(config, "乐队成员", "乐器-号角额外体力", 0.1f,
+                    "【乐器】每把号角 Bugle_Scoutmaster Variant 每次带来的额外体力（0.10 = 10 点）。");
+                MagicExtraStamina = BindL(config, "乐队成员", "乐器-友谊喇叭额外体力", 0.1f,
+                    "【乐器】每把友谊喇叭 Bugle_Magic 每次带来的额外体力（0.10 = 10 点）。");
+                GroupIntervalSeconds = BindL(config, "乐队成员", "乐队-间隔", 30f,
+                    "【乐队】每隔多少秒检测半径内的其他乐队成员（秒）。设为 0 关闭。");
+                GroupRadius = BindL(config, "乐队成员", "乐队-半径", 15f,
+                    "【乐队】检测其他乐队成员的半径（米）。");
+                GroupExtraStamina = BindL(config, "乐队成员", "乐队-额外体力", 0.05f,
+                    "【乐队】每名同伴乐队成员带来的额外体力（0.05 = 5 点）。");
+                GroupClearDrowsy = BindL(config, "乐队成员", "乐队-清除困倦", 0.1f,
+                    "【乐队】每名同伴乐队成员清除的困倦（0.10 = 10 点）。");
+                GroupRadiusBonus = BindL(config, "乐队成员", "乐队-演奏半径加成", 2f,
+                    "【乐队】每名同伴乐队成员为下次吹小号增加的演奏半径（米）。");
+                GroupRadiusBonusCap = BindL(config, "乐队成员", "乐队-演奏半径加成上限", 5f,
+                    "【乐队】演奏半径加成的上限（米）。");
+                BlowRadius = BindL(config, "乐队成员", "演奏-半径", 15f,
+                    "【演奏】吹响小号时为他人加额外体力的基础半径（米）。");
+                BlowExtraStamina = BindL(config, "乐队成员", "演奏-额外体力", 0.1f,
+                    "【演奏】吹响小号时半径内其他玩家获得的额外体力（0.10 = 10 点）。设为 0 关闭。");
+                BlowCooldown = BindL(config, "乐队成员", "演奏-冷却", 10f,
+                    "【演奏】两次小号光环之间的最短间隔（秒）。设为 0 关闭冷却。");
+                HornSelfExtraStamina = BindL(config, "乐队成员", "演奏-号角自身额外体力", 0.1f,
+                    "【演奏】吹响号角时自身获得的额外体力（0.10 = 10 点）。");
+                DrowsyEveryBlows = BindL(config, "乐队成员", "演奏-困倦次数", 3,
+                    "【演奏】每累计吹响多少次自身增加一次困倦。设为 0 关闭。");
+                DrowsyPerBlows = BindL(config, "乐队成员", "演奏-困倦", 0.05f,
+                    "【演奏】每次增加的困倦（0.05 = 5 点）。");
+                TransferEnabled = BindL(config, "乐队成员", "转职-启用", true,
+                    "【乐队·转职】身背乐器且身边有乐队成员的玩家是否可能被转职为乐队成员。默认 true。");
+                TransferItems = BindL(config, "乐队成员", "转职-乐器", "Bugle,Bugle_Scoutmaster Variant,Bugle_Magic",
+                    "【乐队·转职】视为乐器的预制体名（英文逗号分隔）。留空关闭。");
+                TransferIntervalSeconds = BindL(config, "乐队成员", "转职-间隔", 30f,
+                    "【乐队·转职】每隔多少秒判定一次（秒）。设为 0 关闭。");
+                TransferRadius = BindL(config, "乐队成员", "转职-半径", 15f,
+                    "【乐队·转职】判定身边有乐队成员的半径（米）。");
+                TransferStreakRequired = BindL(config, "乐队成员", "转职-连续次数", 3,
+                    "【乐队·转职】需连续满足条件的判定次数（至少 1）。");
+                TransferChance = BindL(config, "乐队成员", "转职-概率", 0.1f,
+                    "【乐队·转职】满足条件后每次判定转职的概率（0.10 = 10%）。");
+            }
         }
     }
 }

@@ -4,7 +4,99 @@ namespace RollOfTheScout;
 
 public static partial class ModConfig {
 
+    /// <summary>
+    /// 童军：【行李】开局随机物资背包；【集体】按身边同伴分三档：独行流血与饥饿、有同伴减伤减饥饿、
+    /// 身边有童军或领袖（战友）时减得更多。各项在 Initialize 绑定前为 null。
+    /// </summary>
+    public class ScoutConfig {
+        public ConfigEntry<bool> Enabled { get; private set; }
+        public ConfigEntry<int> MaxPlayers { get; private set; }
+        public ConfigEntry<int> MinPlayers { get; private set; }
+        public ConfigEntry<int> Weight { get; private set; }
+
+        // 【行李】
+        public ConfigEntry<bool> LuggageEnabled { get; private set; }
+        public ConfigEntry<string> LuggageBackpack { get; private set; }
+        public ConfigEntry<int> LuggageItemCount { get; private set; }
+        public ConfigEntry<string> LuggageItemPool { get; private set; }
+
+        // 【集体】
+        public ConfigEntry<float> GroupRadius { get; private set; }
+        public ConfigEntry<float> SoloIntervalSeconds { get; private set; }
+        public ConfigEntry<float> SoloInjury { get; private set; }
+        public ConfigEntry<float> SoloHunger { get; private set; }
+        public ConfigEntry<float> PeerInjuryIntervalSeconds { get; private set; }
+        public ConfigEntry<float> PeerInjuryReduce { get; private set; }
+        public ConfigEntry<float> PeerHungerIntervalSeconds { get; private set; }
+        public ConfigEntry<float> PeerHungerReduce { get; private set; }
+        public ConfigEntry<float> AllyInjuryIntervalSeconds { get; private set; }
+        public ConfigEntry<float> AllyInjuryReduce { get; private set; }
+        public ConfigEntry<float> AllyHungerIntervalSeconds { get; private set; }
+        public ConfigEntry<float> AllyHungerReduce { get; private set; }
+
+        public void Initialize(ConfigFile config) {
+            Enabled    = ModConfig.BindL(config, "童军", "启用职业", true, "是否启用童军职业。");
+            MaxPlayers = ModConfig.BindL(config, "童军", "最大人数", 1,  "童军最多分配给几名玩家。设为 0 表示不限制。");
+            MinPlayers = ModConfig.BindL(config, "童军", "最小人数", 0,  "童军最少分配给几名玩家。人数不足时会优先补齐该职业。");
+            Weight     = ModConfig.BindL(config, "童军", "抽取权重", 10, "随机分配时童军被抽中的权重。");
+
+            LuggageEnabled   = ModConfig.BindL(config, "童军", "行李-启用", true, "【行李】开局是否为童军装备一只装有随机物资的背包。默认 true。");
+            LuggageBackpack  = ModConfig.BindL(config, "童军", "行李-背包", "Backpack", "【行李】装备的背包预制体名。默认 Backpack。");
+            LuggageItemCount = ModConfig.BindL(config, "童军", "行李-物品数", 4, "【行李】背包内装入几件物品（0~4），从下方物品池中不重复抽取。");
+            LuggageItemPool  = ModConfig.BindL(config, "童军", "行李-物品池",
+                "Bandages,FirstAidKit,Energy Drink,FortifiedMilk,RopeSpool,ClimbingSpike,Lantern,Torch,TrailMix,Marshmallow",
+                "【行李】候选物资（英文逗号分隔的预制体名）。");
+
+            GroupRadius               = ModConfig.BindL(config, "童军", "集体-半径", 15f, "【集体】判定身边有无同伴的半径（米）。");
+            SoloIntervalSeconds       = ModConfig.BindL(config, "童军", "独行-间隔", 5f, "【集体·独行】半径内没有其他玩家时，每隔多少秒结算一次（秒）。设为 0 关闭。");
+            SoloInjury                = ModConfig.BindL(config, "童军", "独行-损伤", 0.025f, "【集体·独行】每次增加的损伤（0.025 = 2.5 点）。");
+            SoloHunger                = ModConfig.BindL(config, "童军", "独行-饥饿", 0.025f, "【集体·独行】每次增加的饥饿（0.025 = 2.5 点）。");
+            PeerInjuryIntervalSeconds = ModConfig.BindL(config, "童军", "同伴-减伤间隔", 5f, "【集体·同伴】半径内有其他玩家（但没有童军或领袖）时，每隔多少秒减一次损伤（秒）。设为 0 关闭。");
+            PeerInjuryReduce          = ModConfig.BindL(config, "童军", "同伴-减伤", 0.025f, "【集体·同伴】每次减少的损伤（0.025 = 2.5 点）。");
+            PeerHungerIntervalSeconds = ModConfig.BindL(config, "童军", "同伴-减饥饿间隔", 5f, "【集体·同伴】每隔多少秒减一次饥饿（秒）。设为 0 关闭。");
+            PeerHungerReduce          = ModConfig.BindL(config, "童军", "同伴-减饥饿", 0.025f, "【集体·同伴】每次减少的饥饿（0.025 = 2.5 点）。");
+            AllyInjuryIntervalSeconds = ModConfig.BindL(config, "童军", "战友-减伤间隔", 5f, "【集体·战友】半径内有其他童军或领袖时，每隔多少秒减一次损伤（秒）。设为 0 关闭。");
+            AllyInjuryReduce          = ModConfig.BindL(config, "童军", "战友-减伤", 0.05f, "【集体·战友】每次减少的损伤（0.05 = 5 点）。");
+            AllyHungerIntervalSeconds = ModConfig.BindL(config, "童军", "战友-减饥饿间隔", 5f, "【集体·战友】每隔多少秒减一次饥饿（秒）。设为 0 关闭。");
+            AllyHungerReduce          = ModConfig.BindL(config, "童军", "战友-减饥饿", 0.05f, "【集体·战友】每次减少的饥饿（0.05 = 5 点）。");
+        }
+    }
+
     public partial class QuConfig {
+        public ConfigEntry<bool> Enabled { get; private set; }
+        public ConfigEntry<int> MaxPlayers { get; private set; }
+        public ConfigEntry<int> MinPlayers { get; private set; }
+        public ConfigEntry<int> Weight { get; private set; }
+
+        // 【！？区区？！】
+        public ConfigEntry<bool> ClimbEnabled { get; private set; }
+        public ConfigEntry<float> ClimbInterval { get; private set; }
+        public ConfigEntry<bool> ClimbIgnoreAids { get; private set; }
+        public ConfigEntry<bool> DeathWormEnabled { get; private set; }
+
+        // 【分解者】
+        public ConfigEntry<bool> DecomposerEnabled { get; private set; }
+        public ConfigEntry<float> DecomposerHunger { get; private set; }
+        public ConfigEntry<string> DecomposerItems { get; private set; }
+
+        // 【区块链】
+        public ConfigEntry<bool> BlockchainEnabled { get; private set; }
+        public ConfigEntry<float> BlockchainInterval { get; private set; }
+        public ConfigEntry<float> BlockchainSelfSporeClear { get; private set; }
+        public ConfigEntry<float> BlockchainAllySpore { get; private set; }
+        public ConfigEntry<float> BlockchainRadius { get; private set; }
+        public ConfigEntry<float> BlockchainFeedSpore { get; private set; }
+        public ConfigEntry<bool> BlockchainConvertEnabled { get; private set; }
+        public ConfigEntry<float> BlockchainConvertThreshold { get; private set; }
+        public ConfigEntry<bool> BlockchainRewardWorm { get; private set; }
+
+        // 【好多区】
+        public ConfigEntry<bool> ManyQuEnabled { get; private set; }
+        public ConfigEntry<int> ManyQuTriggerCount { get; private set; }
+        public ConfigEntry<float> ManyQuInterval { get; private set; }
+        public ConfigEntry<float> ManyQuHunger { get; private set; }
+        public ConfigEntry<float> ManyQuStamina { get; private set; }
+        public ConfigEntry<float> ManyQuQuRadius { get; private set; }
         public ConfigEntry<float> ManyQuThresholdRadius { get; private set; }       // 「3 区加速 / 4 区无限体力」判定半径（米）——统计
                                                                                     // 「自身半径内存活的区人数（含自己）」所用的半径；
                                                                                     // 与「好多区-区半径」（用于计算层数 / 30m）是两套半径

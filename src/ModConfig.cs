@@ -444,6 +444,29 @@ namespace RollOfTheScout
             public ConfigEntry<float> InitCurseAmount { get; private set; }
             public ConfigEntry<float> InitPetrifyAmount { get; private set; }
             public ConfigEntry<int> RevivePetrifyFixed { get; private set; }
+
+            public void Initialize(ConfigFile config)
+            {
+                Enabled = BindL(config, "后勤", "启用职业", true, "是否启用后勤职业。");
+                MaxPlayers = BindL(config, "后勤", "最大人数", 1, "后勤最多分配给几名玩家。设为 0 表示不限制。");
+                MinPlayers = BindL(config, "后勤", "最小人数", 0, "后勤最少分配给几名玩家。人数不足时会优先补齐该职业。");
+                Weight = BindL(config, "后勤", "抽取权重", 10, "随机分配时后勤被抽中的权重。");
+
+                AirdropIntervalSeconds = BindL(config, "后勤", "紧急空投-间隔", 90f, "紧急空投：每隔多少秒向后勤的物品栏发放随机物资（秒，最低 1）。3 个物品栏全满时不发放。");
+                AirdropCount = BindL(config, "后勤", "紧急空投-数量", 1, "紧急空投：每次发放的物资件数（至少 1）。");
+                AirdropPool = BindL(config, "后勤", "紧急空投-物品池", "Bandages,FirstAidKit,Energy Drink,FortifiedMilk,RopeSpool,ClimbingSpike,Lantern,Torch,TrailMix,Marshmallow",
+                    "紧急空投：候选物资（英文逗号分隔的预制体名，等概率抽取）。留空则从全部物品中抽取。");
+                AirdropBlacklist = BindL(config, "后勤", "紧急空投-黑名单", "", "紧急空投：永不发放的预制体名（英文逗号分隔）。");
+
+                InitialBackpacks = BindL(config, "后勤", "备战充分-初始背包", 1, "备战充分：开局按下方权重发放的背包件数。设为 0 关闭。");
+                BackpackWeight = BindL(config, "后勤", "备战充分-背包权重", 10, "备战充分：抽中背包 Backpack 的权重。");
+                JetpackWeight = BindL(config, "后勤", "备战充分-喷气背包权重", 10, "备战充分：抽中喷气背包 Jetpack 的权重。");
+
+                InitCurseAmount = BindL(config, "后勤", "积损-初始诅咒", 0.2f, "积损：开局初始诅咒（0.20 = 20 点）。");
+                InitPetrifyAmount = BindL(config, "后勤", "积损-初始石化", 0.7f, "积损：开局初始石化（0.70 = 70 点）。");
+                // Unlike the fractional amounts above, this is on the 0 to 100 petrify scale.
+                RevivePetrifyFixed = BindL(config, "后勤", "复活继承-固定石化", 70, "复活后石化设为该值（0~100），诅咒继承死亡时的值。");
+            }
         }
     }
 }

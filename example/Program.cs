@@ -1,0 +1,12 @@
+// Starts the plug-in as its host does and runs a simulated minute and a half, then prints what a
+// player would read: the log and the class panel (the class-list key held down).
+using System;
+using System.IO;
+using UnityEngine;
+
+var host = Host.Load(Path.Combine(Path.GetTempPath(), "RollOfTheScout-example"), "Host", "Bea", "Cai", "Dan");
+host.EnterLevel().Frames(900);
+EngineLoop.HoldKey(KeyCode.Tab);
+host.Frames(2);
+Console.WriteLine("---- on screen ----");
+foreach (string text in GUI.DrawnText) Console.WriteLine(text);

@@ -1,0 +1,30 @@
+// Shared by the tests: each test loads the plug-in afresh through example/Host, one at a time
+// (the plug-in, Unity, Photon and Harmony stand-ins are process-wide).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using RollOfTheScout;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestHost
+{
+    public static string NewConfigDir() =>
+        Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rots-tests", Guid.NewGuid().ToString("N"))).FullName;
+
+    /// <summary>Loads the plug-in (its .cfg in a fresh folder) with these players, in the airport, on a Chinese system.</summary>
+    public static Host Load(params string[] players) => LoadIn("zh-CN", NewConfigDir(), players);
+
+    /// <summary>Loads the plug-in on a system of that culture, its .cfg in configDir.</summary>
+    public static Host LoadIn(string culture, string configDir, params string[] players)
+    {
+        CultureInfo.CurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo(culture);
+        return Host.Load(configDir, players);
+    }
+
+    public static string CfgText(this Host host) => File.ReadAllText(host.Plugin.Config.ConfigFilePath);
+
+    public static bool Logged(this Host host, string part) => host.Lines.Any(l => l != null && l.Contains(part));
+}
