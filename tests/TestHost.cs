@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using RollOfTheScout;
 using Xunit;
 
@@ -22,6 +23,16 @@ public static class TestHost
     {
         CultureInfo.CurrentUICulture = CultureInfo.CurrentCulture = new CultureInfo(culture);
         return Host.Load(configDir, players);
+    }
+
+    /// <summary>Classes instead of perks, and only the config class of that name (e.g. "Doctor") enabled.</summary>
+    public static Host OnlyClass(this Host host, string configName)
+    {
+        ModConfig.Perk.Enabled.Value = false;
+        foreach (PropertyInfo p in typeof(ModConfig).GetProperties(BindingFlags.Public | BindingFlags.Static))
+            if (p.GetValue(null)?.GetType().GetProperty("Enabled")?.GetValue(p.GetValue(null)) is BepInEx.Configuration.ConfigEntry<bool> on && p.Name != "Perk" && p.Name != "General")
+                on.Value = p.Name == configName;
+        return host;
     }
 
     public static string CfgText(this Host host) => File.ReadAllText(host.Plugin.Config.ConfigFilePath);
