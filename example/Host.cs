@@ -22,6 +22,7 @@ public sealed class Host : ILogListener
         Plugin.HarmonyInstance?.UnpatchAll(Plugin.HarmonyInstance.Id);
         EngineLoop.Reset();
         PhotonStandIn.Reset();
+        PeakNativeUi.NativeOverlay.Dispose(); // a fresh process has no overlay yet
         Logger.Listeners.Clear();
         var host = new Host();
         Logger.Listeners.Add(host);

@@ -56,7 +56,8 @@ public partial class GameHandler : MonoBehaviour
 public static class Ascents
 {
     public static int currentAscent;
-    public static bool isNightCold = true;
+    /// <summary>Nights are cold from ascent 5 on.</summary>
+    public static bool isNightCold => currentAscent >= 5;
 }
 
 public partial class Biome : MonoBehaviour
@@ -165,6 +166,9 @@ public partial class FontFallbackSwapper : MonoBehaviour
         mainBaseFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
         mainBaseFont.name = "DarumaDropOne-Regular SDF";
         for (char c = ' '; c <= '~'; c++) mainBaseFont.characters.Add(c);
+        // The game's base font carries Chinese: CJK punctuation and ideographs, full-width forms.
+        for (char c = '\u3000'; c <= '\u9FFF'; c++) mainBaseFont.characters.Add(c);
+        for (char c = '\uFF00'; c <= '\uFFEF'; c++) mainBaseFont.characters.Add(c);
     }
 }
 
