@@ -22,7 +22,10 @@ public sealed class Host : ILogListener
         Plugin.HarmonyInstance?.UnpatchAll(Plugin.HarmonyInstance.Id);
         EngineLoop.Reset();
         PhotonStandIn.Reset();
-        PeakNativeUi.NativeOverlay.Dispose(); // a fresh process has no overlay yet
+        // A fresh process: no overlay yet, no subscribers from an earlier load.
+        PeakNativeUi.NativeOverlay.Dispose();
+        GlobalEvents.OnItemConsumed = null;
+        GlobalEvents.OnSoulFreed = null;
         Logger.Listeners.Clear();
         var host = new Host();
         Logger.Listeners.Add(host);

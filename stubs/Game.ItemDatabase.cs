@@ -129,7 +129,7 @@ public partial class ItemDatabase : SingletonAsset<ItemDatabase>
         "Cursed Skull|Mystical|",
         "Strange Gem||",
         "ScoutsHonor||",
-        "Amulet_Healing||amulet;healgem",
+        "Amulet_Healing||amulet;healgem;friend",
         "Amulet_SuperJump||amulet;jumpgem",
         "Amulet_Clone||amulet",
         "Amulet_InfiniteStamina||amulet;affl InfiniteStamina 10",
