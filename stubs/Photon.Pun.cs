@@ -48,7 +48,6 @@ namespace Photon.Pun
 
         public static Photon.Realtime.Player[] PlayerList =>
             CurrentRoom == null ? new Photon.Realtime.Player[0] : CurrentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray();
-        public static Photon.Realtime.Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
 
         public static void AddCallbackTarget(object target)
         {

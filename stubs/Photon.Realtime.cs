@@ -35,7 +35,6 @@ namespace Photon.Realtime
     {
         public string Name { get; set; }
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
-        public int PlayerCount => Players.Count;
         public int MasterClientId { get; internal set; }
 
         /// <summary>findMaster: an actor number of 0 stands for the master client.</summary>
@@ -73,7 +72,6 @@ namespace ExitGames.Client.Photon
     public struct SendOptions
     {
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
         public bool Reliability;
     }
 }

@@ -6,6 +6,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using S = CharacterAfflictions.STATUSTYPE;
 
 public class ClassTests1
@@ -25,7 +26,7 @@ public class ClassTests1
         Assert.True(host.Logged("已为 Host 直接装备背包"));
 
         host.Frames(10);
-        Assert.Equal(0.1f, St(c, S.Hunger), 3);
+        Assert.Equal(0.1f, Status(c, S.Hunger), 3);
         host.Frames(4);
         Assert.True(c.refs.afflictions.HasAfflictionType(Affliction.AfflictionType.FasterBoi, out _));
         Assert.True(host.Logged("高代谢：Host 获得加速"));
@@ -39,12 +40,12 @@ public class ClassTests1
 
         c.refs.afflictions.AddStatus(S.Injury, 1f);
         host.Frames(2);
-        Assert.Equal(0f, St(c, S.Injury));
-        Assert.Equal(0f, St(c, S.Hunger));
+        Assert.Equal(0f, Status(c, S.Injury));
+        Assert.Equal(0f, Status(c, S.Hunger));
         Assert.True(host.Logged("不屈：Host 昏迷 → 已清除全部负面状态"));
         c.refs.afflictions.AddStatus(S.Injury, 1f);
         host.Frames(2);
-        Assert.Equal(1f, St(c, S.Injury));
+        Assert.Equal(1f, Status(c, S.Injury));
         Assert.True(host.Logged("不屈：Host 本局已用过"));
     }
 
@@ -57,36 +58,36 @@ public class ClassTests1
         host.EnterLevel().Frames(3);
         Character leader = host.Characters[0], bea = host.Characters[1];
         Assert.Equal(ClassType.Leader, HostClassManager.Instance.GetClassOf(leader));
-        Assert.Equal(0.2f, St(leader, S.Curse), 3);
+        Assert.Equal(0.2f, Status(leader, S.Curse), 3);
         Assert.Equal(20, leader.data.petrifyAmount);
         Assert.Equal(0.3f, leader.data.extraStamina, 3);
 
         bea.refs.afflictions.AddStatus(S.Hunger, 0.3f);
         bea.refs.afflictions.AddStatus(S.Drowsy, 0.5f);
         host.Frames(10);
-        Assert.Equal(0.2f, St(bea, S.Hunger), 3);
-        Assert.Equal(0.2f, St(bea, S.Drowsy), 3);
+        Assert.Equal(0.2f, Status(bea, S.Hunger), 3);
+        Assert.Equal(0.2f, Status(bea, S.Drowsy), 3);
         Assert.Equal(0.25f, bea.data.extraStamina, 3);
         Assert.True(host.Logged("领袖号召：Host 影响了 2 名角色"));
         ModConfig.Leader.InspireIntervalSeconds.Value = ModConfig.Leader.InspireDrowsyIntervalSeconds.Value = 1000f;
 
         RespawnChest chest = Object.FindFirstObjectByType<RespawnChest>();
         chest.SpawnItems(chest.spawnSpots);
-        Assert.Equal(0.175f, St(leader, S.Curse), 3);
+        Assert.Equal(0.175f, Status(leader, S.Curse), 3);
         Assert.Contains(leader.player.itemSlots, s => !s.IsEmpty() && (s.prefab.itemTags & Item.ItemTags.Mystical) != 0);
         Assert.True(host.Logged("神启：全员存活"));
 
         Rpc(bea, "RPCA_Die");
         chest.SpawnItems(chest.spawnSpots);
         Assert.False(bea.data.dead);
-        Assert.Equal(0.225f, St(leader, S.Curse), 3);
+        Assert.Equal(0.225f, Status(leader, S.Curse), 3);
         Assert.Equal(30, leader.data.petrifyAmount);
         Assert.True(host.Logged("圣洁：死亡 1 人 / 存活 0 人"));
 
         host.Frames(6);
         Rpc(leader, "RPCA_Die");
         host.Frames(6);
-        Assert.Equal(0.1f, St(bea, S.Curse), 3);
+        Assert.Equal(0.1f, Status(bea, S.Curse), 3);
         Assert.Equal(10, bea.data.petrifyAmount);
         Assert.True(host.Logged("士气：领袖 Host 死亡，1 名存活玩家受罚"));
     }
@@ -101,7 +102,7 @@ public class ClassTests1
         Assert.Equal(ClassType.Logistician, HostClassManager.Instance.GetClassOf(c));
         Assert.Contains(c.player.itemSlots, s => !s.IsEmpty() && (s.prefab.name == "Backpack" || s.prefab.name == "Jetpack"));
         Assert.True(host.Logged("备战充分：Host 开局获得"));
-        Assert.Equal(0.2f, St(c, S.Curse), 3);
+        Assert.Equal(0.2f, Status(c, S.Curse), 3);
         Assert.Equal(70, c.data.petrifyAmount);
 
         host.Frames(10);
@@ -113,7 +114,7 @@ public class ClassTests1
         Rpc(c, "RPCA_Die");
         host.Frames(6);
         Rpc(c, "RPCA_ReviveAtPosition", Vector3.zero, true, 0);
-        Assert.Equal(0.3f, St(c, S.Curse), 3);
+        Assert.Equal(0.3f, Status(c, S.Curse), 3);
         Assert.True(host.Logged("复活继承：Host 诅咒恢复至 30"));
         host.Frames(20);
         Assert.Equal(70, c.data.petrifyAmount);
@@ -135,18 +136,18 @@ public class ClassTests1
         bea.refs.afflictions.AddStatus(S.Poison, 0.2f);
         bea.refs.afflictions.AddStatus(S.Spores, 0.2f);
         host.Frames(6);
-        Assert.True(St(bea, S.Injury) < 0.2f && St(bea, S.Poison) < 0.2f && St(bea, S.Spores) < 0.2f);
+        Assert.True(Status(bea, S.Injury) < 0.2f && Status(bea, S.Poison) < 0.2f && Status(bea, S.Spores) < 0.2f);
         ModConfig.Doctor.NursingInterval.Value = 1000f;
 
         Rpc(bea, "RPCA_Die");
         host.Frames(6);
-        Assert.Equal(0.1f, St(doc, S.Injury), 3);
+        Assert.Equal(0.1f, Status(doc, S.Injury), 3);
         Assert.True(host.Logged("共情：Host 因队友死亡"));
         Rpc(bea, "RPCA_ReviveAtPosition", Vector3.zero, true, 0);
         host.Frames(6);
         Rpc(bea, "RPCA_Die");
         host.Frames(6);
-        Assert.Equal(0.1f, St(doc, S.Injury), 3);
+        Assert.Equal(0.1f, Status(doc, S.Injury), 3);
         Assert.True(host.Logged("共情：Host 处于冷却中"));
     }
 
@@ -167,7 +168,7 @@ public class ClassTests1
         Eat(c, "Mushroom Glow");
         host.Frames(2);
         Assert.Equal(ClassType.Assassin, HostClassManager.Instance.GetClassOf(c));
-        Assert.Equal(0f, St(c, S.Poison));
+        Assert.Equal(0f, Status(c, S.Poison));
         Assert.Equal(new[] { "RitualDagger", "HealingDart Variant", null }, c.player.itemSlots.Select(s => s.prefab?.name));
         Assert.True(host.Logged("刺杀：Host 开局获得"));
     }
@@ -189,7 +190,7 @@ public class ClassTests1
         Assert.True(host.Logged("顶级玩家：Bea 免疫潘多拉魔盒"));
         Assert.True(host.Logged("潘多拉：Host 对半径 5 米内的 1 名玩家施加了潘多拉魔盒（不含自己）"));
         Assert.True(host.Logged("潘多拉：Cai 被施加潘多拉魔盒"));
-        Assert.Equal(0.025f, St(c, S.Curse), 3);
+        Assert.Equal(0.025f, Status(c, S.Curse), 3);
         Assert.True(host.Logged("潘多拉：为 1 名潘多拉之子自身叠加诅咒 2.5 点"));
     }
 
@@ -200,22 +201,22 @@ public class ClassTests1
         ModConfig.Necromancer.AuraIntervalSeconds.Value = 1f;
         host.EnterLevel().Frames(3);
         Character nec = host.Characters[0], bea = host.Characters[1];
-        Assert.Equal(0.4f, St(nec, S.Curse), 3);
+        Assert.Equal(0.4f, Status(nec, S.Curse), 3);
         Assert.Contains(nec.player.itemSlots, s => s.prefab?.name == "BookOfBones");
         Assert.True(host.Logged("骸骨：Host 本层获得 1 本骸骨之书"));
 
         host.Frames(10);
-        Assert.Equal(0.025f, St(bea, S.Poison), 3);
-        Assert.Equal(0f, St(nec, S.Poison));
+        Assert.Equal(0.025f, Status(bea, S.Poison), 3);
+        Assert.Equal(0f, Status(nec, S.Poison));
         ModConfig.Necromancer.AuraIntervalSeconds.Value = 0f;
 
         Rpc(bea, "RPCA_Die");
         host.Frames(6);
-        Assert.Equal(0.35f, St(nec, S.Curse), 3);
+        Assert.Equal(0.35f, Status(nec, S.Curse), 3);
         Assert.Equal(0.2f, nec.data.extraStamina, 3);
         Rpc(bea, "RPCA_ReviveAtPosition", Vector3.zero, true, 0);
         host.Frames(6);
-        Assert.Equal(0.35f, St(nec, S.Curse), 3);
+        Assert.Equal(0.35f, Status(nec, S.Curse), 3);
         Assert.True(host.Logged("亡灵：Bea 本局首次复活为人类"));
 
         Rpc(bea, "RPCA_Die");
@@ -223,12 +224,12 @@ public class ClassTests1
         Rpc(bea, "RPCA_ReviveAtPosition", Vector3.zero, true, 0);
         bea.data.SetSkeleton(true);
         host.Frames(6);
-        Assert.Equal(0.25f, St(nec, S.Curse), 3);
+        Assert.Equal(0.25f, Status(nec, S.Curse), 3);
         Assert.True(host.Logged("亡灵：Host 因有玩家复活为骷髅 诅咒-5"));
         ModConfig.Necromancer.SkeletonStaminaIntervalSeconds.Value = ModConfig.Necromancer.SkeletonCurseIntervalSeconds.Value = 0.5f;
         ModConfig.Necromancer.AuraSkeletonInvincibleIntervalSeconds.Value = 0.5f;
         host.Frames(3);
-        Assert.Equal(0.225f, St(nec, S.Curse), 3);
+        Assert.Equal(0.225f, Status(nec, S.Curse), 3);
         Assert.True(host.Logged("亡灵：场上 1 名骷髅玩家，为死灵法师各 +5 额外体力"));
         Assert.True(bea.refs.afflictions.HasAfflictionType(Affliction.AfflictionType.Invincibility, out _));
         Assert.True(host.Logged("亡灵：Host 的光环为半径 15 米内 1 名骷髅玩家施加了无敌"));
@@ -246,25 +247,20 @@ public class ClassTests1
 
         Eat(c, "Scorpion");
         host.Frames(5);
-        Assert.Equal(0.25f, St(c, S.Poison), 3);
+        Assert.Equal(0.25f, Status(c, S.Poison), 3);
         Assert.Equal(0.25f, c.data.extraStamina, 3);
         Assert.True(host.Logged("享受：Host 受到负面状态 额外体力+25"));
 
         ModConfig.M.ToleranceIntervalSeconds.Value = 1f;
         ModConfig.M.ToleranceReduce.Value = 0.25f;
         host.Frames(1);
-        Assert.Equal(0f, St(c, S.Poison));
+        Assert.Equal(0f, Status(c, S.Poison));
         Assert.True(host.Logged("耐受：Host 特定负面状态-25"));
         ModConfig.M.CleanIntervalSeconds.Value = 1f;
         host.Frames(1);
         Assert.Equal(0.2f, c.data.extraStamina, 3);
         Assert.True(host.Logged("享受：Host 检测时无任何特定负面状态，额外体力-5"));
     }
-
-    private static void Eat(Character c, string item) =>
-        PhotonNetwork.Instantiate(item, c.Center, Quaternion.identity).GetComponent<Item>().Consume(c.photonView.ViewID);
-
-    private static float St(Character c, S type) => c.refs.afflictions.GetCurrentStatus(type);
 
     private static void Rpc(Character c, string method, params object[] args) => c.photonView.RPC(method, RpcTarget.All, args);
 }

@@ -6,6 +6,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using S = CharacterAfflictions.STATUSTYPE;
 
 public class ClassTests2
@@ -21,20 +22,20 @@ public class ClassTests2
         c.refs.afflictions.SetStatus(S.Spores, 0.3f);
         host.Frames(12);
         Assert.Equal(ClassType.Savage, HostClassManager.Instance.GetClassOf(c));
-        Assert.Equal(0.275f, St(c, S.Poison), 3);
-        Assert.Equal(0.275f, St(c, S.Spores), 3);
+        Assert.Equal(0.275f, Status(c, S.Poison), 3);
+        Assert.Equal(0.275f, Status(c, S.Spores), 3);
         Assert.True(Has(c, "Berrynana Pink") && host.Logged("不拿拿：Host 获得 1 个Berrynana Pink。"));
 
         Spawn("Berrynana Yellow", c).Consume(c.photonView.ViewID);   // raw natural food: no harm
-        Assert.Equal(0f, St(c, S.Injury));
+        Assert.Equal(0f, Status(c, S.Injury));
         Spawn("Antidote", c).Consume(c.photonView.ViewID);           // healing item
-        Assert.Equal(0.05f, St(c, S.Injury), 3);
+        Assert.Equal(0.05f, Status(c, S.Injury), 3);
         Assert.True(host.Logged("野性未泯：Host 食用了非自然食物"));
         Item cooked = Spawn("Berrynana Blue", c);
         cooked.GetComponent<ItemCooking>().FinishCooking();
         host.Frames(6);                                               // past the 0.5 s dedup window
         cooked.Consume(c.photonView.ViewID);
-        Assert.Equal(0.1f, St(c, S.Injury), 3);
+        Assert.Equal(0.1f, Status(c, S.Injury), 3);
     }
 
     [Fact]
@@ -51,13 +52,13 @@ public class ClassTests2
         scout.refs.afflictions.SetStatus(S.Injury, 0.3f);
         scout.refs.afflictions.SetStatus(S.Hunger, 0.3f);
         host.Frames(10);                                              // Bea 2 m away: companion tier
-        Assert.Equal(0.275f, St(scout, S.Injury), 3);
-        Assert.Equal(0.275f, St(scout, S.Hunger), 3);
+        Assert.Equal(0.275f, Status(scout, S.Injury), 3);
+        Assert.Equal(0.275f, Status(scout, S.Hunger), 3);
 
         bea.photonView.RPC("RPCA_Die", RpcTarget.All);                // dead companions do not count
         host.Frames(10);
-        Assert.Equal(0.3f, St(scout, S.Injury), 3);
-        Assert.Equal(0.3f, St(scout, S.Hunger), 3);
+        Assert.Equal(0.3f, Status(scout, S.Injury), 3);
+        Assert.Equal(0.3f, Status(scout, S.Hunger), 3);
     }
 
     [Fact]
@@ -73,9 +74,9 @@ public class ClassTests2
         bea.refs.afflictions.SetStatus(S.Curse, 0.2f);
 
         Spawn("Flag_Plantable_Checkpoint", sb).photonView.RPC("RPCA_Plant", RpcTarget.All, sb.photonView.ViewID);
-        Assert.Equal(0f, St(bea, S.Poison));
-        Assert.Equal(0.2f, St(bea, S.Curse), 3);                      // curse and petrify are kept
-        Assert.Equal(0.1f, St(sb, S.Petrify), 3);
+        Assert.Equal(0f, Status(bea, S.Poison));
+        Assert.Equal(0.2f, Status(bea, S.Curse), 3);                      // curse and petrify are kept
+        Assert.Equal(0.1f, Status(sb, S.Petrify), 3);
         Assert.False(Invincible(bea));
         host.Frames(15);
         Assert.True(Invincible(sb) && Invincible(bea));
@@ -122,7 +123,7 @@ public class ClassTests2
         Assert.True(host.Logged("模因污染：Bea 食用了「"));
         v.refs.afflictions.SetStatus(S.Injury, 0.5f);
         host.Frames(10);
-        Assert.Equal(0.475f, St(v, S.Injury), 3);                     // one other Veltavan in range
+        Assert.Equal(0.475f, Status(v, S.Injury), 3);                     // one other Veltavan in range
     }
 
     [Fact]
@@ -135,18 +136,18 @@ public class ClassTests2
         Character saint = host.Characters[0], bea = host.Characters[1];
         saint.refs.afflictions.SetStatus(S.Hunger, 0.6f);
         host.Frames(3);
-        Assert.Equal(0f, St(saint, S.Hunger));
+        Assert.Equal(0f, Status(saint, S.Hunger));
         Assert.True(Invincible(saint) && host.Logged("辟谷养生：Host 进入新关卡，饥饿-100，并获得一次无敌"));
         host.Frames(10);
         Assert.Equal(1f, saint.data.extraStamina, 3);
         Assert.Equal(0.025f, bea.data.extraStamina, 3);
-        Assert.Equal(0.025f, St(bea, S.Drowsy), 3);
+        Assert.Equal(0.025f, Status(bea, S.Drowsy), 3);
 
         host.Frames(11, 1f);                                          // the milk's invincibility runs out
         Assert.False(Invincible(saint));
         saint.refs.afflictions.AddStatus(S.Injury, 0.1f);
         host.Frames(6);
-        Assert.Equal(1f, St(saint, S.Injury));
+        Assert.Equal(1f, Status(saint, S.Injury));
         Assert.True(saint.data.fullyPassedOut && host.Logged("跌落神坛：Host 受到损伤"));
     }
 
@@ -162,7 +163,7 @@ public class ClassTests2
         Assert.True(Has(mage, "GuidebookPageScroll Variant"));
 
         Spawn("GuidebookPageScroll Variant", mage).Consume(mage.photonView.ViewID);
-        Assert.Equal(0.05f, St(mage, S.Petrify), 3);
+        Assert.Equal(0.05f, Status(mage, S.Petrify), 3);
         Assert.Equal(0f, bea.data.extraStamina);                      // the effect waits 1 s
         host.Frames(11);
         Assert.Equal(0.5f, bea.data.extraStamina, 3);
@@ -172,8 +173,8 @@ public class ClassTests2
         mage.data.SetSkeleton(true);
         Spawn("GuidebookPageScroll Variant", mage).Consume(mage.photonView.ViewID);
         host.Frames(2);
-        Assert.Equal(0.1f, St(mage, S.Curse), 3);                     // 5 for the scroll, 5 per human hit
-        Assert.Equal(0.1f, St(bea, S.Injury), 3);
+        Assert.Equal(0.1f, Status(mage, S.Curse), 3);                     // 5 for the scroll, 5 per human hit
+        Assert.Equal(0.1f, Status(bea, S.Injury), 3);
         Assert.True(host.Logged("黑魔法·血祭：Host 影响 1 名人类玩家"));
     }
 
@@ -183,28 +184,23 @@ public class ClassTests2
         Host host = TestHost.Load("Host", "Bea").OnlyClass("Challenger");
         host.EnterLevel().Frames(2);
         Character ch = host.Characters[0], bea = host.Characters[1];
-        Assert.Equal(0.4f, St(ch, S.Curse), 3);
-        Assert.Equal(0.4f, St(ch, S.Petrify), 3);
+        Assert.Equal(0.4f, Status(ch, S.Curse), 3);
+        Assert.Equal(0.4f, Status(ch, S.Petrify), 3);
         Assert.True(Has(ch, "RescueHook_Infinite") && Has(ch, "Glider"));
 
         Item hook = Spawn("RescueHook_Infinite", ch);
         ch.GetComponent<CharacterItems>().RPCA_Equip(hook.photonView.ViewID);
         hook.photonView.RPC("RPCA_HookCharacter", RpcTarget.All, bea.photonView.ViewID);
-        Assert.Equal(0.5f, St(ch, S.Injury), 3);
+        Assert.Equal(0.5f, Status(ch, S.Injury), 3);
         Assert.True(host.Logged("不屑：Host 用抓钩钩到了玩家，自身损伤 +50"));
 
         ch.photonView.RPC("RPCA_Die", RpcTarget.All);
         ch.photonView.RPC("RPCA_ReviveAtPosition", RpcTarget.All, Vector3.zero, true, 0);
-        Assert.Equal(0.4f, St(ch, S.Curse), 3);
-        Assert.Equal(0f, St(ch, S.Petrify));                          // petrify is restored on the next 1.5 s check
+        Assert.Equal(0.4f, Status(ch, S.Curse), 3);
+        Assert.Equal(0f, Status(ch, S.Petrify));                          // petrify is restored on the next 1.5 s check
         host.Frames(20);
-        Assert.Equal(0.4f, St(ch, S.Petrify), 3);
+        Assert.Equal(0.4f, Status(ch, S.Petrify), 3);
     }
-
-    private static Item Spawn(string name, Character at) =>
-        PhotonNetwork.Instantiate(name, at.transform.position, Quaternion.identity).GetComponent<Item>();
-
-    private static float St(Character c, S t) => c.refs.afflictions.GetCurrentStatus(t);
 
     private static bool Has(Character c, string item) =>
         c.player.itemSlots.Concat(c.player.backpackSlot.contents).Any(s => !s.IsEmpty() && s.prefab.gameObject.name == item);

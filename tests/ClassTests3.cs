@@ -3,6 +3,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using S = CharacterAfflictions.STATUSTYPE;
 
 public class ClassTests3
@@ -228,11 +229,6 @@ public class ClassTests3
         Assert.Equal("Dynamite(Clone)", gun.data.currentItem.name);
         Assert.True(host.Logged("本层获得 1 个童子军大炮") && host.Logged("定时获得 1 个童子军大炮") && host.Logged("炸膛：Gun 受到损伤（0 → 5）"));
     }
-
-    private static float Status(Character c, S type) => c.refs.afflictions.GetCurrentStatus(type);
-
-    private static Item Spawn(string name, Character at) =>
-        PhotonNetwork.Instantiate(name, at.Center, Quaternion.identity).GetComponent<Item>();
 
     private static Item Hold(Character c, string name)
     {

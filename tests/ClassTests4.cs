@@ -4,6 +4,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using S = CharacterAfflictions.STATUSTYPE;
 
 public class ClassTests4
@@ -249,9 +250,4 @@ public class ClassTests4
         Assert.Equal(0f, Status(at, S.Injury), 3);
         Assert.True(host.Logged("心痛：Host 丢弃 1 条绳索") && host.Logged("拾取 1 条绳索") && host.Logged("判定为使用事件"));
     }
-
-    static Item Spawn(string name, Character at) =>
-        PhotonNetwork.Instantiate(name, at.Center + Vector3.forward, Quaternion.identity).GetComponent<Item>();
-
-    static float Status(Character c, S type) => c.refs.afflictions.GetCurrentStatus(type);
 }

@@ -6,11 +6,11 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using ST = CharacterAfflictions.STATUSTYPE;
 
 public class HostApiTests
 {
-    static float S(Character c, ST t) => c.refs.afflictions.GetCurrentStatus(t);
 
     [Fact]
     public void I4_ItemsLandInFirstEmptySlotThenAtFeet()
@@ -41,18 +41,18 @@ public class HostApiTests
         HostApi.ApplyStatus(a, ST.Hunger, 0.025f);
         Assert.Equal(0.025f, HostApi.GetStatus(a, ST.Hunger), 4);
         HostApi.ApplyStatus(a, ST.Hunger, 2f);
-        Assert.Equal(1f, S(a, ST.Hunger));
+        Assert.Equal(1f, Status(a, ST.Hunger));
         HostApi.ApplyStatus(a, ST.Hunger, -5f);
-        Assert.Equal(0f, S(a, ST.Hunger));
+        Assert.Equal(0f, Status(a, ST.Hunger));
         HostApi.SetPetrify(a, 150);
         Assert.Equal(100, HostApi.GetPetrify(a));
         HostApi.SetPetrify(a, 70);
-        Assert.Equal(0.7f, S(a, ST.Petrify), 3);
+        Assert.Equal(0.7f, Status(a, ST.Petrify), 3);
         HostApi.ApplyStatusPair(a, ST.Injury, 0.3f, ST.Curse, 0.2f);
         HostApi.ClearNegativeStatuses(a, true, false);
-        Assert.Equal(0f, S(a, ST.Injury));
-        Assert.Equal(0f, S(a, ST.Petrify));
-        Assert.True(S(a, ST.Curse) >= 0.2f);
+        Assert.Equal(0f, Status(a, ST.Injury));
+        Assert.Equal(0f, Status(a, ST.Petrify));
+        Assert.True(Status(a, ST.Curse) >= 0.2f);
 
         // Radius: the caller and those within it (characters stand 2 m apart).
         Assert.Equal(new[] { a, bea }, HostApi.GetCharactersInRadius(a.Center, 2.5f));

@@ -8,6 +8,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using ST = CharacterAfflictions.STATUSTYPE;
 
 public class PerkTests
@@ -40,8 +41,6 @@ public class PerkTests
         ModConfig.Perk.CreepyCount.Value = creepy;
     }
 
-    static float S(Character c, ST t) => c.refs.afflictions.GetCurrentStatus(t);
-
     static void Emote(Character c, string name) => c.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, name, true);
 
     static void PressKey(Host host, KeyCode key)
@@ -71,7 +70,7 @@ public class PerkTests
             Assert.Equal(1, Creepy(c));
             Assert.Equal(1, Negative(c));
             Assert.Equal(new[] { "albinism", "initialCurse" }, Ids(c).Where(id => id == "albinism" || id == "initialCurse").OrderBy(id => id));
-            Assert.Equal(0.2f, S(c, ST.Curse), 3);   // initialCurse OnDraw
+            Assert.Equal(0.2f, Status(c, ST.Curse), 3);   // initialCurse OnDraw
         }
 
         // Next level, default pool with 怪谈-启用 = false: a new draw without any creepy perk,
@@ -111,23 +110,23 @@ public class PerkTests
         ModConfig.General.NightHeatEnabled.Value = false;
         host.EnterLevel().Frames(1);
         Character c = host.Characters[0];
-        Assert.Equal(0.2f, S(c, ST.Curse), 3);
+        Assert.Equal(0.2f, Status(c, ST.Curse), 3);
 
         // Albinism: +0.025 Hot every 5 s in the day (issue 8 item 2), none at night.
         host.Frames(52);
-        Assert.Equal(0.025f, S(c, ST.Hot), 3);
+        Assert.Equal(0.025f, Status(c, ST.Hot), 3);
         DayNightManager.instance.timeOfDay = 20f;
         host.Frames(60);
-        Assert.Equal(0.025f, S(c, ST.Hot), 3);
+        Assert.Equal(0.025f, Status(c, ST.Hot), 3);
         DayNightManager.instance.timeOfDay = 9f;
 
         // fastingPlus: hunger above 0.25 goes back to 0 within a second; 0.2 is kept (issue 8 item 3).
         c.refs.afflictions.SetStatus(ST.Hunger, 0.2f);
         host.Frames(12);
-        Assert.Equal(0.2f, S(c, ST.Hunger), 3);
+        Assert.Equal(0.2f, Status(c, ST.Hunger), 3);
         c.refs.afflictions.SetStatus(ST.Hunger, 0.3f);
         host.Frames(12);
-        Assert.Equal(0f, S(c, ST.Hunger));
+        Assert.Equal(0f, Status(c, ST.Hunger));
 
         // The reclass emote rerolls: old perks removed (their timers forgotten), statuses and stamina cleared, a new draw.
         host.Frames(40);   // albinism's timer is now 4 s on
@@ -135,14 +134,14 @@ public class PerkTests
         c.data.extraStamina = 0.5f;
         Emote(c, "A_Scout_Emote_Nono");
         Assert.True(host.Logged("词条重抽（「不行不行」表情）：Host 获得 3 条"));
-        Assert.Equal(0f, S(c, ST.Injury));
-        Assert.Equal(0f, S(c, ST.Hot));
+        Assert.Equal(0f, Status(c, ST.Injury));
+        Assert.Equal(0f, Status(c, ST.Hot));
         Assert.Equal(0f, c.data.extraStamina);
-        Assert.Equal(0.2f, S(c, ST.Curse), 3);
+        Assert.Equal(0.2f, Status(c, ST.Curse), 3);
         host.Frames(20);
-        Assert.Equal(0f, S(c, ST.Hot));   // not due 1 s after the reroll: OnRemove forgot the 4 s
+        Assert.Equal(0f, Status(c, ST.Hot));   // not due 1 s after the reroll: OnRemove forgot the 4 s
         host.Frames(32);
-        Assert.Equal(0.025f, S(c, ST.Hot), 3);
+        Assert.Equal(0.025f, Status(c, ST.Hot), 3);
     }
 
     [Fact]
@@ -156,12 +155,12 @@ public class PerkTests
         // Backflip: stiffLimb makes it fail, backflipStrain adds +0.10 injury.
         Emote(c, "A_Scout_Emote_BackFlip");
         Assert.False(c.refs.animations.emoteSucceeded);
-        Assert.Equal(0.10f, S(c, ST.Injury), 3);
+        Assert.Equal(0.10f, Status(c, ST.Injury), 3);
 
         // Eating: eatInjury +0.05 injury on top of the food's own effect.
         HostApi.SpawnItemAtFeet(c, "Marshmallow").Consume(c.photonView.ViewID);
         host.Frames(1);
-        Assert.Equal(0.15f, S(c, ST.Injury), 3);
+        Assert.Equal(0.15f, Status(c, ST.Injury), 3);
 
         // Pickup: fastingMinus makes picked-up food vanish; other items land in a slot.
         Item food = HostApi.SpawnItemAtFeet(c, "Granola Bar");
@@ -174,7 +173,7 @@ public class PerkTests
 
         // Luggage: pharaohCurse +0.025 curse on opening.
         Object.FindFirstObjectByType<Luggage>().Interact(c);
-        Assert.Equal(0.025f, S(c, ST.Curse), 3);
+        Assert.Equal(0.025f, Status(c, ST.Curse), 3);
 
         // Dance: danceYouth +0.025 extra stamina for the dancer and everyone within 10 m.
         Emote(c, "A_Scout_Emote_Dance");
@@ -192,8 +191,8 @@ public class PerkTests
         // OnPlayerDeath: empathy gives the other holders +0.10 injury.
         bea.photonView.RPC("RPCA_Die", RpcTarget.All);
         host.Frames(2);
-        Assert.Equal(0.10f, S(me, ST.Injury), 3);
-        Assert.Equal(0.10f, S(cai, ST.Injury), 3);
+        Assert.Equal(0.10f, Status(me, ST.Injury), 3);
+        Assert.Equal(0.10f, Status(cai, ST.Injury), 3);
 
         // Key 0 plays dead only with Perk.Key0PlayDead; fakeDeath: +0.10, +0.20, then death.
         ModConfig.Perk.Key0PlayDead.Value = false;
@@ -202,9 +201,9 @@ public class PerkTests
         ModConfig.Perk.Key0PlayDead.Value = true;
         PressKey(host, KeyCode.Alpha0);
         Assert.True(host.Logged("按 0：Host 装死"));
-        Assert.Equal(0.20f, S(me, ST.Injury), 3);
+        Assert.Equal(0.20f, Status(me, ST.Injury), 3);
         PressKey(host, KeyCode.Alpha0);
-        Assert.Equal(0.40f, S(me, ST.Injury), 3);
+        Assert.Equal(0.40f, Status(me, ST.Injury), 3);
         Assert.False(me.data.dead);
         PressKey(host, KeyCode.Alpha0);
         Assert.True(me.data.dead);

@@ -6,6 +6,7 @@ using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 using Zorro.Core;
 
 public class SystemTests
@@ -19,9 +20,6 @@ public class SystemTests
     static int Code(int actor) => HostClassManager.Instance.GetLocalClassCodeByActor(actor);
 
     static int Count(Host host, string part) => host.Lines.Count(l => l != null && l.Contains(part));
-
-    static void Eat(Character c, string item) =>
-        PhotonNetwork.Instantiate(item, c.transform.position, Quaternion.identity).GetComponent<Item>().Consume(c.photonView.ViewID);
 
     static void Emote(Character c, string emote) =>
         c.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, emote, true);

@@ -35,6 +35,14 @@ public static class TestHost
         return host;
     }
 
+    public static float Status(Character c, CharacterAfflictions.STATUSTYPE type) => c.refs.afflictions.GetCurrentStatus(type);
+
+    public static Item Spawn(string name, Character at) =>
+        Photon.Pun.PhotonNetwork.Instantiate(name, at.Center, UnityEngine.Quaternion.identity).GetComponent<Item>();
+
+    /// <summary>The character eats a fresh item of that name (the game's consume method).</summary>
+    public static void Eat(Character c, string item) => Spawn(item, c).Consume(c.photonView.ViewID);
+
     public static string CfgText(this Host host) => File.ReadAllText(host.Plugin.Config.ConfigFilePath);
 
     public static bool Logged(this Host host, string part) => host.Lines.Any(l => l != null && l.Contains(part));
