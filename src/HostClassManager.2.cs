@@ -381,6 +381,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         _remoteClassMap.Clear();
         _remoteClassKeywords.Clear();
         _remoteClassIntro.Clear();
+        _remotePerkSources.Clear();
         _hasRemoteSnapshot = false;
         _displaySyncDirty = false;
         _nextDisplaySyncTime = 0f;

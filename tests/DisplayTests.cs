@@ -156,10 +156,9 @@ public class DisplayTests
     }
 
     [Fact]
-    public void J10_ReplaceMode_PerkSourcesReachClientPanel()
+    public void J10_ReplaceMode_PerkSourcesReachClientPanel_UntilRunEnds()
     {
         Host host = TestHost.Load("Host", "Bea");
-        NativeOverlay.Dispose();
         host.EnterLevel().Frames(25);
         EngineLoop.HoldKey(KeyCode.Tab);
         host.Frames(1);
@@ -174,6 +173,11 @@ public class DisplayTests
         foreach (PhotonStandIn.SentEvent e in Sent197()) ((IOnEventCallback)HostClassManager.Instance).OnEvent(e.ToEventData());
         host.Frames(1);
         Assert.Equal(hostPanel, Overlay("ClassPanel"));
+
+        // The run ends (airport): the client drops the host's perk sources as the host drops its perks.
+        EngineLoop.LoadScene("Airport");
+        host.Frames(2);
+        Assert.Null(Overlay("ClassPanel"));
     }
 
     [Fact]
