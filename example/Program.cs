@@ -6,6 +6,10 @@ using System.IO;
 using UnityEngine;
 
 var host = Host.Load(Path.Combine(Path.GetTempPath(), "RollOfTheScout-example"), "Host", "Bea", "Cai", "Dan");
+string cfg = host.Plugin.Config.ConfigFilePath;
+Console.WriteLine($"---- {cfg} ----");
+foreach (string line in File.ReadAllLines(cfg)) if (line.StartsWith("[")) Console.Write(line + " ");
+Console.WriteLine();
 host.EnterLevel().Frames(900);
 EngineLoop.HoldKey(KeyCode.Tab);
 host.Frames(2);
