@@ -189,7 +189,11 @@ public class SystemTests
         Assert.Equal(first, Code(1));
         Assert.Equal(1, Count(host, "与职业效果强制播放的表情冲突"));
 
-        host = TestHost.Load("Host").EnterLevel().Frames(2);
+        host = TestHost.Load("Host");
+        // Only positive perks: no creepy one eats the emote, no negative one knocks Host out first.
+        ModConfig.Perk.CreepyEnabled.Value = false;
+        ModConfig.Perk.NegativeMin.Value = ModConfig.Perk.NegativeMax.Value = 0;
+        host.EnterLevel().Frames(2);
         Emote(host.Characters[0], "A_Scout_Emote_Nono");
         Assert.True(host.Logged("词条重抽：Host"));
     }
