@@ -51,6 +51,9 @@ public partial class GameHandler : MonoBehaviour
         if (!services.TryGetValue(typeof(T), out GameService s)) services[typeof(T)] = s = new T();
         return (T)s;
     }
+
+    /// <summary>The services (saved player data ...) end with the game handler.</summary>
+    void OnDestroy() => services.Clear();
 }
 
 public static class Ascents
