@@ -13,6 +13,7 @@ using RollOfTheScout;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestHost;
 
 public class DisplayTests
 {
@@ -28,13 +29,6 @@ public class DisplayTests
     /// <summary>The text of a native overlay block ("Toast", "ClassPanel", "ClassIntro") while shown, else null.</summary>
     static string Overlay(string block) => UnityEngine.Object.FindObjectsByType<TextMeshProUGUI>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
         .FirstOrDefault(t => t.transform.parent != null && t.transform.parent.gameObject.name == block)?.text;
-
-    static void Press(Host host, KeyCode key)
-    {
-        EngineLoop.HoldKey(key);
-        host.Frames(1);
-        EngineLoop.ReleaseKey(key);
-    }
 
     static string Label(string nick) => UnityEngine.Object.FindFirstObjectByType<UIPlayerNames>().playerNameText
         .First(p => p.characterInteractable.character.characterName == nick).text.text;

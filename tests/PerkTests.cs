@@ -41,13 +41,9 @@ public class PerkTests
         ModConfig.Perk.CreepyCount.Value = creepy;
     }
 
-    static void Emote(Character c, string name) => c.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, name, true);
-
     static void PressKey(Host host, KeyCode key)
     {
-        EngineLoop.HoldKey(key);
-        host.Frames(1);
-        EngineLoop.ReleaseKey(key);
+        Press(host, key);
         host.Frames(1);
     }
 

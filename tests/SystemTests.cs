@@ -21,9 +21,6 @@ public class SystemTests
 
     static int Count(Host host, string part) => host.Lines.Count(l => l != null && l.Contains(part));
 
-    static void Emote(Character c, string emote) =>
-        c.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, emote, true);
-
     /// <summary>Shows the class panel (Tab held) for a frame and returns what is drawn.</summary>
     static string Screen(Host host)
     {

@@ -43,6 +43,18 @@ public static class TestHost
     /// <summary>The character eats a fresh item of that name (the game's consume method).</summary>
     public static void Eat(Character c, string item) => Spawn(item, c).Consume(c.photonView.ViewID);
 
+    /// <summary>The character plays that emote (the game's emote RPC).</summary>
+    public static void Emote(Character c, string emote) =>
+        c.photonView.RPC("RPCA_PlayRemove", Photon.Pun.RpcTarget.All, emote, true);
+
+    /// <summary>The player presses the key for one frame.</summary>
+    public static void Press(Host host, UnityEngine.KeyCode key)
+    {
+        UnityEngine.EngineLoop.HoldKey(key);
+        host.Frames(1);
+        UnityEngine.EngineLoop.ReleaseKey(key);
+    }
+
     public static string CfgText(this Host host) => File.ReadAllText(host.Plugin.Config.ConfigFilePath);
 
     public static bool Logged(this Host host, string part) => host.Lines.Any(l => l != null && l.Contains(part));
