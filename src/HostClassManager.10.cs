@@ -240,13 +240,13 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         return true;
     }
 
-    /// <summary>让玩家做「后空翻」动作（触发游戏原生 A_Scout_Emote_BackFlip）。</summary>
+    /// <summary>让玩家做「后空翻」动作（触发游戏原生 A_Scout_Emote_BackFlip）；强制的后空翻必定失败摔倒（succeeded = false）。</summary>
     private bool ForceBackflip(Character target, string reason)
     {
         if (target == null || target.photonView == null) return false;
         bool interrupted = InterruptClimbing(target);
         _suppressReclassEmote++;
-        try { target.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, new object[] { PerkEmoteBackflip, true }); }
+        try { target.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, new object[] { PerkEmoteBackflip, false }); }
         finally { _suppressReclassEmote = Mathf.Max(0, _suppressReclassEmote - 1); }
         Plugin.Log.LogInfo("[RollOfTheScout] " + reason + "：强制 " + Nick(target) + " 后空翻（" + PerkEmoteBackflip + "）" + (interrupted ? "，已先打断攀爬" : "") + "。");
         return true;

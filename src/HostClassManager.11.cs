@@ -765,8 +765,11 @@ namespace RollOfTheScout
 
             string title = ClassListTitle();
             // The title is folded into the signature so that renaming the key also refreshes the
-            // panel.
+            // panel. The perk list is built anew each frame and leaves _classListSignature as it
+            // is, so its text is folded in too.
             int sig = _classListSignature * 31 + title.GetHashCode();
+            if (PerkModeReplacesClass() || _remotePerkSources.Count > 0)
+                sig = sig * 31 + string.Join("\n", lines).GetHashCode();
             PeakNativeUi.NativeOverlay.SetPanel(title, lines, true, sig);
 
             string introTitle;
@@ -852,7 +855,8 @@ namespace RollOfTheScout
             }
 
             _classIntroCacheCode = code;
-            _classIntroCacheVersion = _classIntroVersion;
+            // A rebuilt intro gets a new version, so the native overlay shows it at once.
+            _classIntroCacheVersion = ++_classIntroVersion;
             // The title uses the broadcast class name when one exists.
             _classIntroCacheTitle = ClassIntroText.TitlePrefix + RemoteClassNameOf(code);
             _classIntroCacheLines = contentLines;

@@ -1233,7 +1233,7 @@ namespace RollOfTheScout
 
 
 
-        /// <summary>判定一个物品是否属于「食物」：带 Inedible / Berry / Food 标签之一，或 Food 数据值 ≥ 1。
+        /// <summary>判定一个物品是否属于「食物」：带 Berry / Mushroom / Food（包装食物）标签之一，或 CookedAmount ≥ 1（烤过）。
 
         /// 读取异常时按非食物处理。</summary>
 
@@ -1249,13 +1249,11 @@ namespace RollOfTheScout
 
                 Item.ItemTags tags = item.itemTags;
 
-                // The Inedible tag counts as food here, so with FlyIncludeFood off,
-                // inedible-tagged items are not transformed either.
-                if (tags.HasFlag(Item.ItemTags.Inedible) || tags.HasFlag(Item.ItemTags.Berry) || tags.HasFlag(Item.ItemTags.Food)) return true;
+                if (tags.HasFlag(Item.ItemTags.Mushroom) || tags.HasFlag(Item.ItemTags.Berry) || tags.HasFlag(Item.ItemTags.Food)) return true;
 
 
 
-                var food = item.GetData<IntItemData>(DataEntryKey.Food);
+                var food = item.GetData<IntItemData>(DataEntryKey.CookedAmount);
 
                 if (food != null && food.Value >= 1) return true;
 
@@ -1271,7 +1269,7 @@ namespace RollOfTheScout
 
         /// <summary>物品是否「符合太空食品条件」（不符合则触发中毒惩罚）。
 
-        /// 符合 = 带 Food 标签或 Food 数据值 ≥ 1。读取异常时视为不符合。</summary>
+        /// 符合 = 带 Food（包装食物）标签或 CookedAmount ≥ 1（烤过）。读取异常时视为不符合。</summary>
 
         private static bool IsAllowedSpaceFood(Item item)
 
@@ -1283,12 +1281,12 @@ namespace RollOfTheScout
 
             {
 
-                // Unlike IsFoodItem, a Berry or Inedible tag alone does not qualify as space food.
+                // Unlike IsFoodItem, a Berry or Mushroom tag alone does not qualify as space food.
                 if (item.itemTags.HasFlag(Item.ItemTags.Food)) return true;
 
 
 
-                var food = item.GetData<IntItemData>(DataEntryKey.Food);
+                var food = item.GetData<IntItemData>(DataEntryKey.CookedAmount);
 
                 if (food != null && food.Value >= 1) return true;
 

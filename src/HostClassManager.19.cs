@@ -610,9 +610,10 @@ namespace RollOfTheScout
                 SetState(key + "h", h);
                 // A rise of more than 0.01 (1 displayed) in either status is enough to count.
                 if (!(c - lastC > 0.01f || h - lastH > 0.01f)) return;
-                // The cooldown timer lives under key+"|cd" and only receives dt on ticks with a
-                // rise, so a burst of rises blinds the player at most once per interval.
-                if (!Due(key + "|cd", dt, MilesCurseSlowRetrySeconds)) return;
+                // A rise blinds at once; the time it may blind again is kept under key+"|cd", so a
+                // burst of rises blinds the player at most once per interval.
+                if (Time.time < State(key + "|cd", float.MinValue)) return;
+                SetState(key + "|cd", Time.time + MilesCurseSlowRetrySeconds);
                 Instance.PerkBlind(character, "词条·眼球脆弱");
             }
         }

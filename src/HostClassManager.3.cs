@@ -225,9 +225,9 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 int given = 0;
                 for (int i = 0; i < n; i++)
                 {
-                    // Dynamite goes to the held slot through GiveItemForceHold, not to the
-                    // inventory slots.
-                    if (HostApi.GiveItemForceHold(c, "Dynamite", out _)) given++;
+                    // Dynamite goes to an empty inventory slot first; only with all slots full is
+                    // it forced into the hand through GiveItemForceHold.
+                    if (HostApi.GiveItemToInventorySlots(c, "Dynamite", out _) || HostApi.GiveItemForceHold(c, "Dynamite", out _)) given++;
                 }
                 if (given > 0)
                     Plugin.Log.LogInfo($"[RollOfTheScout] 炸膛：{Nick(c)} 受到损伤（{before * 100f:0.#} → {now * 100f:0.#}），获得炸药 {given} 个 {"Dynamite"}。");

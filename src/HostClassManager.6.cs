@@ -609,9 +609,8 @@ namespace RollOfTheScout
                 {
                     continue;
                 }
-                // Curse and petrify are applied in one paired call. The petrify amount goes to the
-                // Backlash status type.
-                HostApi.ApplyStatusPair(target, CharacterAfflictions.STATUSTYPE.Curse, curse, CharacterAfflictions.STATUSTYPE.Backlash, petrify);
+                // Curse and petrify are applied in one paired call.
+                HostApi.ApplyStatusPair(target, CharacterAfflictions.STATUSTYPE.Curse, curse, PetrifyStatus, petrify);
                 count++;
             }
             Plugin.Log.LogInfo(string.Format("[RollOfTheScout] 黑魔法·反噬：{0} 使半径 {1:0.#} 米内 {2} 名玩家诅咒+{3:0.#}、石化+{4:0.#}。",

@@ -402,6 +402,9 @@ namespace RollOfTheScout
             _levelGranted.Remove(id);
             _levelGrantAttempts.Remove(id);
             _initialStatusDone.Remove(id);
+            // The old class's pending start curse and petrify re-applies go with it.
+            _initialCurse.Remove(id);
+            _petrifyRestores.Remove(id);
             // 换到新职业后允许重新进入入场流程
             _joinSouls.Remove(id);
             _joinSoulAliveSince.Remove(id);

@@ -228,9 +228,12 @@ namespace RollOfTheScout
                 string text = File.ReadAllText(file);
                 // If any CRLF appears anywhere, the whole file is written back with CRLF;
                 // otherwise with LF. Lines are split on LF after CRLF is folded, so mixed endings
-                // come out uniform.
+                // come out uniform. The empty piece after the last newline is no line of its own:
+                // every line is written back with its newline, so the file keeps its length.
                 string nl = text.IndexOf("\r\n", StringComparison.Ordinal) >= 0 ? "\r\n" : "\n";
                 string[] lines = text.Replace("\r\n", "\n").Split('\n');
+                if (lines.Length > 1 && lines[lines.Length - 1].Length == 0)
+                    Array.Resize(ref lines, lines.Length - 1);
 
                 // 先把文件分成「分区块」：序言 + [分区] + [分区] + …
                 List<string> preamble = new List<string>();

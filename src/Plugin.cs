@@ -37,6 +37,7 @@ namespace RollOfTheScout
             Patch(typeof(Item), "FeedToFriend", typeof(MilesFeedGemPatch), nameof(MilesFeedGemPatch.Prefix), nameof(MilesFeedGemPatch.Postfix));
             Patch(typeof(Item), "StartFeed", typeof(MilesFeedStartPatch), null, nameof(MilesFeedStartPatch.Postfix));
             Patch(typeof(Peak.AmuletBase), "SetGemActive", typeof(MilesGemActivePatch), null, nameof(MilesGemActivePatch.Postfix));
+            Patch(typeof(Peak.CloneGem), "CopyItem", typeof(MilesCloneSuccessPatch), null, nameof(MilesCloneSuccessPatch.Postfix));
             // 词条拾取先换物品，入包通知再看换后的物品。
             Patch(typeof(Player), "AddItem", typeof(PerkPickupPatch), nameof(PerkPickupPatch.Prefix), null);
             Patch(typeof(Player), "AddItem", typeof(MilesAddItemPickupPatch), nameof(MilesAddItemPickupPatch.Prefix), null);

@@ -12,7 +12,7 @@ using Zorro.Core;
 public partial class ItemDatabase : SingletonAsset<ItemDatabase>
 {
     // name | tags | effects ("hunger X", "status TYPE X", "affl TYPE seconds", "cure", "mushroom",
-    // "spawn PREFAB", "amulet", "healgem", "jumpgem", "bugle", "hook", "flag", "friend"). The item id is
+    // "spawn PREFAB", "amulet", "healgem", "jumpgem", "clonegem", "bugle", "hook", "flag", "friend"). The item id is
     // the line number, from 1.
     static readonly string[] Data =
     {
@@ -32,7 +32,7 @@ public partial class ItemDatabase : SingletonAsset<ItemDatabase>
         "Item_Coconut_half||hunger 0.15",
         "Beehive|Inedible|",
         "Item_Honeycomb||hunger 0.2",
-        "NestEgg||hunger 0.2",
+        "NestEgg||hunger 0.2;friend",
         "NestEgg_Raven||hunger 0.2",
         "Egg||hunger 0.2",
         "EggTurkey||hunger 0.3",
@@ -131,7 +131,7 @@ public partial class ItemDatabase : SingletonAsset<ItemDatabase>
         "ScoutsHonor||",
         "Amulet_Healing||amulet;healgem;friend",
         "Amulet_SuperJump||amulet;jumpgem",
-        "Amulet_Clone||amulet",
+        "Amulet_Clone||amulet;clonegem",
         "Amulet_InfiniteStamina||amulet;affl InfiniteStamina 10",
     };
 
@@ -193,6 +193,7 @@ public partial class ItemDatabase : SingletonAsset<ItemDatabase>
                 case "amulet": go.AddComponent<AmuletBase>(); break;
                 case "healgem": go.AddComponent<Action_HealingGem>(); break;
                 case "jumpgem": go.AddComponent<Action_SuperJumpAmulet>(); break;
+                case "clonegem": go.AddComponent<CloneGem>(); break;
                 case "bugle": go.AddComponent<Bugle>(); break;
                 case "hook": go.AddComponent<RescueHook>(); break;
                 case "flag": go.AddComponent<CheckpointFlag>(); break;

@@ -1,6 +1,6 @@
 // Stand-in for the game's items: Item (id, tags, holder, per-instance data, pick-up, eating, feeding),
 // ItemCooking, the item actions (ItemActionBase, Action_*) that run when an item is used or eaten,
-// and the amulets (Peak.AmuletBase and its gem actions).
+// and the amulets (Peak.AmuletBase, its gem actions and the clone gem).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using Photon.Pun;
 using Peak.Afflictions;
 using UnityEngine;
 
-public enum DataEntryKey { CookedAmount, Food, ItemUses }
+public enum DataEntryKey { CookedAmount, ItemUses }
 
 public class DataEntryValue { }
 
@@ -221,7 +221,7 @@ public partial class Action_RaycastSpawnSomething : ItemActionBase
 
 namespace Peak
 {
-    /// <summary>An amulet item: its gem is switched on and off.</summary>
+    /// <summary>An amulet item: its gem is switched on and off; a clone gem switched on copies an item.</summary>
     public partial class AmuletBase : MonoBehaviourPun
     {
         public Item item;
@@ -234,7 +234,24 @@ namespace Peak
 
         [PunRPC]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetGemActive(bool active) => gemActive = active;
+        public void SetGemActive(bool active)
+        {
+            gemActive = active;
+            CloneGem clone = GetComponent<CloneGem>();
+            if (active && clone != null) clone.CopyItem(item.holderCharacter);
+        }
+    }
+
+    /// <summary>The clone gem: copies the user's first slot item into a free slot (MilesCloneSuccessPatch postfixes this).</summary>
+    public partial class CloneGem : MonoBehaviour
+    {
+        /// <summary>True when the copy landed; with nothing to copy or no free slot it fails.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CopyItem(Character user)
+        {
+            ItemSlot source = user != null && user.player != null ? Array.Find(user.player.itemSlots, s => !s.IsEmpty()) : null;
+            return source != null && user.player.AddItem(source.prefab.itemID, out ItemSlot _);
+        }
     }
 
     /// <summary>The healing gem: heals the user's injury.</summary>

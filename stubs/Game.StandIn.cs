@@ -24,6 +24,7 @@ public static partial class GameStandIn
         go.AddComponent<CharacterRagdoll>();
         go.AddComponent<CharacterCustomization>();
         go.AddComponent<CharacterInteractible>();
+        go.AddComponent<AnimatedMouth>();
         Character character = go.AddComponent<Character>();
         Player player = owner != null ? go.AddComponent<Player>() : null;
         go.SetActive(true);

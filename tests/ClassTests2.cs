@@ -92,6 +92,7 @@ public class ClassTests2
         Character dancer = host.Characters[0], bea = host.Characters[1];
         Assert.Equal(ClassType.Dancer, HostClassManager.Instance.GetClassOf(dancer));
         Assert.Equal("A_Scout_Emote_BackFlip", dancer.refs.animations.currentEmote);
+        Assert.False(dancer.refs.animations.emoteSucceeded);          // a forced backflip always falls (issue 12 item 2)
         Assert.True(host.Logged("狂热舞者：强制 Host 后空翻"));
 
         dancer.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, "A_Scout_Emote_Dance", true);
@@ -118,12 +119,22 @@ public class ClassTests2
         Assert.Equal(0.05f, v.data.extraStamina, 3);
         Assert.Equal(ClassType.None, HostClassManager.Instance.GetClassOf(bea));
 
-        Spawn("NestEgg", bea).Consume(bea.photonView.ViewID);
+        HostApi.GiveItemForceHold(v, "NestEgg", out Item egg);          // fed to Bea through the game's feed
+        egg.FeedToFriend();
+        host.Frames(12);
         Assert.Equal(ClassType.Veltavan, HostClassManager.Instance.GetClassOf(bea));
         Assert.True(host.Logged("模因污染：Bea 食用了「"));
         v.refs.afflictions.SetStatus(S.Injury, 0.5f);
         host.Frames(10);
         Assert.Equal(0.475f, Status(v, S.Injury), 3);                     // one other Veltavan in range
+
+        // 喂喂喂：讲话时获得额外体力
+        ModConfig.Veltavan.VoiceIntervalSeconds.Value = 1f;
+        host.Frames(10);
+        Assert.False(host.Logged("喂喂喂："));
+        v.GetComponent<AnimatedMouth>().isSpeaking = true;
+        host.Frames(10);
+        Assert.True(host.Logged("喂喂喂：Host 正在讲话"));
     }
 
     [Fact]
@@ -176,6 +187,14 @@ public class ClassTests2
         Assert.Equal(0.1f, Status(mage, S.Curse), 3);                     // 5 for the scroll, 5 per human hit
         Assert.Equal(0.1f, Status(bea, S.Injury), 3);
         Assert.True(host.Logged("黑魔法·血祭：Host 影响 1 名人类玩家"));
+
+        // 反噬：半径内每名玩家诅咒 +5、石化 +5 (issue 12 item 3)
+        OnlyWeight(ModConfig.Mage, "WeightBacklash");
+        Spawn("GuidebookPageScroll Variant", mage).Consume(mage.photonView.ViewID);
+        host.Frames(2);
+        Assert.Equal(0.05f, Status(bea, S.Petrify), 3);
+        Assert.Equal(0.05f, Status(bea, S.Curse), 3);
+        Assert.True(host.Logged("黑魔法·反噬：Host 使半径 15 米内 2 名玩家诅咒+5、石化+5"));
     }
 
     [Fact]

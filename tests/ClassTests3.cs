@@ -211,7 +211,7 @@ public class ClassTests3
     }
 
     [Fact]
-    public void C24_Gunner_LevelCannon_TimedCannon_InjuryGivesDynamiteInHand()
+    public void C24_Gunner_LevelCannon_TimedCannon_InjuryGivesDynamiteInSlotThenHand()
     {
         Host host = TestHost.Load("Gun").OnlyClass("Gunner");
         ModConfig.Gunner.CannonIntervalSeconds.Value = 1f;
@@ -222,7 +222,11 @@ public class ClassTests3
         host.Frames(10);
         Assert.Equal("ScoutCannonItem", gun.player.itemSlots[1].ToString());
 
-        // 炸膛：吃下带刺浆果受伤，下一次轮询炸药塞入主手
+        // 炸膛：吃下带刺浆果受伤，下一次轮询炸药放入空物品栏；物品栏全满时才塞入主手 (issue 12 item 5)
+        Spawn("Prickleberry_Red", gun).Consume(gun.photonView.ViewID);
+        host.Frames(6);
+        Assert.Equal("Dynamite", gun.player.itemSlots[2].ToString());
+        Assert.Null(gun.data.currentItem);
         Spawn("Prickleberry_Red", gun).Consume(gun.photonView.ViewID);
         host.Frames(6);
         Assert.NotNull(gun.data.currentItem);

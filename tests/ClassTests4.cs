@@ -84,6 +84,21 @@ public class ClassTests4
         Assert.Equal(0.75f, Status(bea, S.Injury), 3);
         Assert.True(host.Logged("喂给昏迷队友 → 零号守则"));
 
+        // 童军的盛情：开启复制宝石，第 1 格的毅力复制进空格：饥饿 -0.1；物品栏全满时复制失败，无效果 (issue 12 item 10)
+        miles.refs.afflictions.SetStatus(S.Hunger, 0.3f);
+        HostApi.GiveItemForceHold(miles, "Amulet_Clone", out Item clone);
+        Peak.AmuletBase cloneGem = clone.GetComponent<Peak.AmuletBase>();
+        cloneGem.ToggleGem();
+        host.Frames(6);
+        Assert.Equal("Amulet_Healing", miles.player.itemSlots[1].ToString());
+        Assert.Equal(0.2f, Status(miles, S.Hunger), 3);
+        HostApi.GiveItemToInventorySlots(miles, "RopeSpool", out _);
+        cloneGem.ToggleGem();
+        cloneGem.ToggleGem();
+        host.Frames(6);
+        Assert.Equal(0.2f, Status(miles, S.Hunger), 3);
+        Assert.Single(host.Lines, l => l.Contains("童军的盛情：Host 成功复制物品"));
+
         // 封印解放：童军领队的灵魂被解放，全场清负面 +0.5 额外体力，诅咒不再被锁回
         Object.FindFirstObjectByType<ScoutmasterSoul>().photonView.RPC("RPCA_FreeSoul", RpcTarget.All, 1);
         host.Frames(12);
@@ -161,6 +176,15 @@ public class ClassTests4
         Spawn("Granola Bar", astro).Consume(astro.photonView.ViewID);
         Assert.Equal(0.1f, Status(astro, S.Poison), 3);
         Assert.Single(host.Lines, l => l.Contains("太空食品安全：Host"));
+
+        // Issue 12 item 6: a roasted worm is allowed space food; a picked-up mushroom is food and stays as it is
+        Item worm = Spawn("EarlyWorm", astro);
+        worm.GetComponent<ItemCooking>().FinishCooking();
+        host.Frames(6);
+        worm.Consume(astro.photonView.ViewID);
+        Assert.Equal(0.1f, Status(astro, S.Poison), 3);
+        Spawn("Mushroom Normie", astro).RequestPickup(astro.photonView);
+        Assert.Equal("Mushroom Normie", astro.player.itemSlots[0].ToString());
     }
 
     [Fact]
@@ -234,6 +258,9 @@ public class ClassTests4
         // 沉默者：检测时未讲话，额外体力 +0.15
         Assert.Equal(0.15f, at.data.extraStamina, 3);
         Assert.True(host.Logged("沉默者：Host 检测时未讲话"));
+        at.GetComponent<AnimatedMouth>().isSpeaking = true;           // speaking: nothing more
+        host.Frames(20);
+        Assert.Equal(0.15f, at.data.extraStamina, 3);
 
         // 心痛：丢弃绳索（丢弃信号）损伤 +0.1；收编后宫：捡回 -0.1
         at.photonView.RPC("DropItemFromSlotRPC", RpcTarget.All, (byte)0);

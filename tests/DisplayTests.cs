@@ -88,6 +88,45 @@ public class DisplayTests
     }
 
     [Fact]
+    public void J8_NativeOverlay_OpenPanelShowsNewIntroAfterReclass_NewPerksOnHostAndClient()
+    {
+        // Issue 12 item 8: the local player's reclass shows the new intro at once.
+        Host host = LoadAllM("Host");
+        host.EnterLevel().Frames(2);
+        ModConfig.Doctor.Enabled.Value = true;
+        EngineLoop.HoldKey(KeyCode.Tab);
+        host.Frames(1);
+        Assert.Contains("[职业介绍] M", Overlay("ClassIntro"));
+        Eat(host.Characters[0], "Mushroom Glow");
+        host.Frames(1);
+        Assert.Contains("[职业介绍] 医生", Overlay("ClassIntro"));
+
+        // Issue 12 item 9: a perk reroll on the host, then the host's new perk sources on a client.
+        host = TestHost.Load("Host", "Bea");
+        OnlyPerks(1, 0, 0, "coldResist");
+        host.EnterLevel().Frames(25);
+        EngineLoop.HoldKey(KeyCode.Tab);
+        host.Frames(1);
+        string before = Overlay("ClassPanel");
+        int sentBefore = Sent197().Count;
+        OnlyPerks(1, 0, 0, "sateHunger");
+        Emote(host.Characters[0], "A_Scout_Emote_Nono");
+        host.Frames(25);
+        string after = Overlay("ClassPanel");
+        Assert.NotEqual(before, after);
+        List<PhotonStandIn.SentEvent> sent = Sent197();
+
+        PhotonStandIn.SetLocalPlayer(2, false);
+        Character.localCharacter = host.Characters[1];
+        foreach (PhotonStandIn.SentEvent e in sent.Take(sentBefore)) ((IOnEventCallback)HostClassManager.Instance).OnEvent(e.ToEventData());
+        host.Frames(1);
+        Assert.Equal(before, Overlay("ClassPanel"));
+        foreach (PhotonStandIn.SentEvent e in sent.Skip(sentBefore)) ((IOnEventCallback)HostClassManager.Instance).OnEvent(e.ToEventData());
+        host.Frames(1);
+        Assert.Equal(after, Overlay("ClassPanel"));
+    }
+
+    [Fact]
     public void J9_Toasts_AtMostFiveNewest_EachGoneAfter8s()
     {
         Host host = LoadAllM("Host", "Bea", "Cai", "Dan", "Eve", "Fay").EnterLevel().Frames(2);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BepInEx.Configuration;
 using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
@@ -26,20 +25,6 @@ public class PerkTests
     static int Creepy(Character c) => PerksOf(c).Count(p => (bool)Call("IsCreepyPerk", p));
 
     static int Negative(Character c) => PerksOf(c).Count(p => (bool)Call("IsNegativePerk", p));
-
-    /// <summary>Only these perks' 「-启用」 switches on (null: their defaults), and the per-level counts.</summary>
-    static void OnlyPerks(int positive, int negative, int creepy, params string[] ids)
-    {
-        var switches = (IDictionary)typeof(ModConfig.PerkConfig).GetField("_entryEnabled", Any).GetValue(ModConfig.Perk);
-        foreach (DictionaryEntry e in switches)
-        {
-            var on = (ConfigEntry<bool>)e.Value;
-            on.Value = ids == null ? (bool)on.DefaultValue : ids.Contains((string)e.Key);
-        }
-        ModConfig.Perk.PositiveMin.Value = ModConfig.Perk.PositiveMax.Value = positive;
-        ModConfig.Perk.NegativeMin.Value = ModConfig.Perk.NegativeMax.Value = negative;
-        ModConfig.Perk.CreepyCount.Value = creepy;
-    }
 
     static void PressKey(Host host, KeyCode key)
     {
@@ -138,6 +123,25 @@ public class PerkTests
         Assert.Equal(0f, Status(c, ST.Hot));   // not due 1 s after the reroll: OnRemove forgot the 4 s
         host.Frames(32);
         Assert.Equal(0.025f, Status(c, ST.Hot), 3);
+    }
+
+    [Fact]
+    public void J13_Tick_FragileEyes_ColdOrHotBlindsAtOnce_NotAgainWithinTheInterval()
+    {
+        Host host = TestHost.Load("Host");
+        OnlyPerks(0, 0, 1, "fragileEyes");
+        host.EnterLevel().Frames(12);
+        Character c = host.Characters[0];
+        c.refs.afflictions.AddStatus(ST.Cold, 0.1f);
+        host.Frames(12);
+        Assert.True(c.refs.afflictions.HasAfflictionType(Peak.Afflictions.Affliction.AfflictionType.Blind, out _));
+        c.refs.afflictions.AddStatus(ST.Hot, 0.1f);
+        host.Frames(30);
+        Assert.Equal(1, host.Lines.Count(l => l.Contains("词条·眼球脆弱：Host 致盲")));
+        host.Frames(170);
+        c.refs.afflictions.AddStatus(ST.Hot, 0.1f);
+        host.Frames(12);
+        Assert.Equal(2, host.Lines.Count(l => l.Contains("词条·眼球脆弱：Host 致盲")));
     }
 
     [Fact]

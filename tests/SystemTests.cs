@@ -32,15 +32,27 @@ public class SystemTests
     }
 
     [Fact]
-    public void J2_ConfigUpkeep_TickPutsSectionsBackInBindOrder()
+    public void J2_ConfigUpkeep_TickPutsSectionsBackInBindOrder_WithoutGrowingTheFile()
     {
         Host host = TestHost.Load();
+        Assert.DoesNotContain("\n\n\n", host.CfgText()); // the file written at start
         ModConfig.Doctor.MaxPlayers.Value = 3; // ConfigFile.Save writes its sections in name order
         Assert.False(InOrder(host.CfgText(), "通用", "先驱", "医生", "词条"));
         host.Frames(1, 1000f);
         string cfg = host.CfgText();
         Assert.True(InOrder(cfg, "通用", "先驱", "领袖", "后勤", "医生", "词条"));
         Assert.Matches(@"\[医生\][^\[]*最大人数 = 3", cfg);
+
+        // Issue 12 item 1: a file already in order is written back byte for byte; edits don't grow it.
+        File.WriteAllText(host.Plugin.Config.ConfigFilePath, cfg);
+        host.Frames(1, 1000f);
+        Assert.Equal(cfg, host.CfgText());
+        for (int i = 1; i <= 3; i++)
+        {
+            ModConfig.Doctor.MaxPlayers.Value = i;
+            host.Frames(1, 1000f);
+        }
+        Assert.Equal(cfg, host.CfgText());
     }
 
     [Fact]
@@ -193,6 +205,21 @@ public class SystemTests
         host.EnterLevel().Frames(2);
         Emote(host.Characters[0], "A_Scout_Emote_Nono");
         Assert.True(host.Logged("词条重抽：Host"));
+    }
+
+    [Fact]
+    public void Rules_Reclass_RightAfterStart_NewClassGetsOnlyItsOwnStartStatuses()
+    {
+        Host host = TestHost.Load("Host").OnlyClass("Leader");
+        host.EnterLevel().Frames(2);
+        Character me = host.Characters[0];
+        Assert.Equal(20, me.data.petrifyAmount);
+        ModConfig.Assassin.Enabled.Value = true;
+        Eat(me, "Mushroom Glow");
+        Assert.Equal((int)ClassType.Assassin, Code(1));
+        host.Frames(40);
+        Assert.Equal(0f, HostApi.GetStatus(me, CharacterAfflictions.STATUSTYPE.Curse));
+        Assert.Equal(0, me.data.petrifyAmount);
     }
 
     [Fact]

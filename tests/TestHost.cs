@@ -1,6 +1,7 @@
 // Shared by the tests: each test loads the plug-in afresh through example/Host, one at a time
 // (the plug-in, Unity, Photon and Harmony stand-ins are process-wide).
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -33,6 +34,20 @@ public static class TestHost
             if (p.GetValue(null)?.GetType().GetProperty("Enabled")?.GetValue(p.GetValue(null)) is BepInEx.Configuration.ConfigEntry<bool> on && p.Name != "Perk" && p.Name != "General")
                 on.Value = p.Name == configName;
         return host;
+    }
+
+    /// <summary>Only these perks' 「-启用」 switches on (null: their defaults), and the per-level counts.</summary>
+    public static void OnlyPerks(int positive, int negative, int creepy, params string[] ids)
+    {
+        var switches = (IDictionary)typeof(ModConfig.PerkConfig).GetField("_entryEnabled", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ModConfig.Perk);
+        foreach (DictionaryEntry e in switches)
+        {
+            var on = (BepInEx.Configuration.ConfigEntry<bool>)e.Value;
+            on.Value = ids == null ? (bool)on.DefaultValue : ids.Contains((string)e.Key);
+        }
+        ModConfig.Perk.PositiveMin.Value = ModConfig.Perk.PositiveMax.Value = positive;
+        ModConfig.Perk.NegativeMin.Value = ModConfig.Perk.NegativeMax.Value = negative;
+        ModConfig.Perk.CreepyCount.Value = creepy;
     }
 
     public static float Status(Character c, CharacterAfflictions.STATUSTYPE type) => c.refs.afflictions.GetCurrentStatus(type);

@@ -234,6 +234,24 @@ namespace RollOfTheScout.Patches
         }
     }
 
+    /// <summary>童军的盛情：复制宝石成功复制物品时，把使用者交给职业管理器（复制失败不算使用）。</summary>
+    public static class MilesCloneSuccessPatch
+    {
+        public static void Postfix(Character user, bool __result)
+        {
+            try
+            {
+                if (!PhotonNetwork.IsMasterClient || !__result) return;
+                if (user == null || HostClassManager.Instance == null) return;
+                HostClassManager.Instance.OnMilesGemUsed(user, "Amulet_Clone", cloneSuccess: true);
+            }
+            catch (Exception ex)
+            {
+                Plugin.Log.LogError($"[RollOfTheScout] 童军的盛情·处理复制时异常：{ex.Message}");
+            }
+        }
+    }
+
     /// <summary>食用物品：触发 GlobalEvents.OnItemConsumed（物品、食用者）。</summary>
     public static class ItemConsumedPatch
     {
