@@ -112,8 +112,8 @@ namespace RollOfTheScout
 
         private static void Send(byte kind, string data)
         {
-            // 空数据客机会直接丢弃，不必发送；只有房主的广播会被客机接受。
-            if (string.IsNullOrEmpty(data) || !ModConfig.General.DisplaySync.Value || !PhotonNetwork.InRoom || !PhotonNetwork.IsMasterClient)
+            // 空数据客机会直接丢弃，不必发送（种类 6 除外：空表让客机清掉旧的天赋来源）；只有房主的广播会被客机接受。
+            if ((string.IsNullOrEmpty(data) && kind != 6) || !ModConfig.General.DisplaySync.Value || !PhotonNetwork.InRoom || !PhotonNetwork.IsMasterClient)
             {
                 return;
             }

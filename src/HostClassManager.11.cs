@@ -483,7 +483,8 @@ namespace RollOfTheScout
                 return;
             }
             // The snapshot and the perk sources go out on every call; only names, keywords and
-            // intros are throttled below.
+            // intros are throttled below. An empty perk source list goes out only while perks are
+            // on, so clients drop the perks of a level that drew none.
             ClassDisplayNet.BroadcastClassSnapshot(snapshot);
             List<KeyValuePair<int, string>> sources = new List<KeyValuePair<int, string>>(characters.Count);
             for (int scanIndex = 0; scanIndex < characters.Count; scanIndex++)
@@ -520,7 +521,10 @@ namespace RollOfTheScout
                     sources.Add(new KeyValuePair<int, string>(sourcePlayer.ActorNumber, string.Join("、", sources2.ToArray())));
                 }
             }
-            ClassDisplayNet.BroadcastPerkSources(sources);
+            if (sources.Count > 0 || ModConfig.Perk.Enabled.Value)
+            {
+                ClassDisplayNet.BroadcastPerkSources(sources);
+            }
             // The fingerprint covers only the class codes in first-seen order, not their text. For
             // example, codes 3 then 5 give (17*31+3)*31+5 = 16435. A change in description text
             // alone therefore goes out only once the 30 second window has passed.
@@ -599,9 +603,9 @@ namespace RollOfTheScout
                 // dispatch.
                 byte kind = Convert.ToByte(content[1]);
                 string data = content[2] as string;
-                // An empty data string is dropped for every kind, so the tables received earlier
-                // stay as they were.
-                if (string.IsNullOrEmpty(data))
+                // An empty data string is dropped for every kind but 6, so the tables received
+                // earlier stay as they were; an empty kind 6 means no player has perks any more.
+                if (string.IsNullOrEmpty(data) && kind != 6)
                 {
                     return;
                 }

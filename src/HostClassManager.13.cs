@@ -457,8 +457,9 @@ namespace RollOfTheScout
                 rec.GroundItems.Clear();
             }
             if (rec.RemoveBackpack) HostApi.RemoveBackpack(t);
-            // Cleanup subtracts the recorded amount, so negative amounts are added back. Example:
-            // the Doctor copy applies Injury -0.05, and cleanup applies +0.05.
+            // Cleanup subtracts the recorded amount, so negative amounts are added back. A
+            // reduction records only what it could take off. Example: the Doctor copy applies
+            // Injury -0.05 to 0.03 injury and records -0.03, and cleanup applies +0.03.
             if (rec.Status1.HasValue) HostApi.ApplyStatus(t, rec.Status1.Value, -rec.Status1Amount);
             if (rec.Status2.HasValue) HostApi.ApplyStatus(t, rec.Status2.Value, -rec.Status2Amount);
             if (rec.StaminaUndo != 0f) HostApi.BoostExtraStamina(t, -rec.StaminaUndo);
@@ -594,7 +595,7 @@ namespace RollOfTheScout
                     break;
                 case ClassType.Doctor:
                     rec.Status1 = CharacterAfflictions.STATUSTYPE.Injury; // 负面取反：损伤 -5%
-                    rec.Status1Amount = -0.05f;
+                    rec.Status1Amount = -Mathf.Min(0.05f, HostApi.GetStatus(p, rec.Status1.Value));
                     HostApi.ApplyStatus(p, rec.Status1.Value, rec.Status1Amount);
                     break;
                 case ClassType.Assassin:
@@ -624,9 +625,9 @@ namespace RollOfTheScout
                     break;
                 case ClassType.Scout:                         // 集体·负面取反（损伤-2.5% 饥饿-2.5%）
                     rec.Status1 = CharacterAfflictions.STATUSTYPE.Injury;
-                    rec.Status1Amount = -0.025f;
+                    rec.Status1Amount = -Mathf.Min(0.025f, HostApi.GetStatus(p, rec.Status1.Value));
                     rec.Status2 = CharacterAfflictions.STATUSTYPE.Hunger;
-                    rec.Status2Amount = -0.025f;
+                    rec.Status2Amount = -Mathf.Min(0.025f, HostApi.GetStatus(p, rec.Status2.Value));
                     HostApi.ApplyStatusPair(p, rec.Status1.Value, rec.Status1Amount,
                                             rec.Status2.Value, rec.Status2Amount);
                     break;
@@ -644,7 +645,7 @@ namespace RollOfTheScout
                     break;
                 case ClassType.Saint:                         // 辟谷养生·负面取反 饥饿 -100%
                     rec.Status1 = CharacterAfflictions.STATUSTYPE.Hunger;
-                    rec.Status1Amount = -1f;
+                    rec.Status1Amount = -Mathf.Min(1f, HostApi.GetStatus(p, rec.Status1.Value));
                     HostApi.ApplyStatus(p, rec.Status1.Value, rec.Status1Amount);
                     break;
                 case ClassType.Mage:
@@ -719,9 +720,9 @@ namespace RollOfTheScout
                     break;
                 case ClassType.Astronaut:                     // 负面取反：过热-5%、寒冷-5%
                     rec.Status1 = CharacterAfflictions.STATUSTYPE.Hot;
-                    rec.Status1Amount = -0.05f;
+                    rec.Status1Amount = -Mathf.Min(0.05f, HostApi.GetStatus(p, rec.Status1.Value));
                     rec.Status2 = CharacterAfflictions.STATUSTYPE.Cold;
-                    rec.Status2Amount = -0.05f;
+                    rec.Status2Amount = -Mathf.Min(0.05f, HostApi.GetStatus(p, rec.Status2.Value));
                     HostApi.ApplyStatusPair(p, rec.Status1.Value, rec.Status1Amount,
                                             rec.Status2.Value, rec.Status2Amount);
                     break;

@@ -656,9 +656,10 @@ namespace RollOfTheScout
             {
                 return;
             }
-            // With every maximum at zero or below, each draw would be empty, so there is nothing
-            // to assign.
-            if (ModConfig.Perk.PositiveMax.Value <= 0 && ModConfig.Perk.NegativeMax.Value <= 0 && ModConfig.Perk.CreepyCount.Value <= 0)
+            // With every maximum at zero or below (each raised to its minimum, as the draw does),
+            // each draw would be empty, so there is nothing to assign.
+            if (Mathf.Max(ModConfig.Perk.PositiveMin.Value, ModConfig.Perk.PositiveMax.Value) <= 0
+                && Mathf.Max(ModConfig.Perk.NegativeMin.Value, ModConfig.Perk.NegativeMax.Value) <= 0 && ModConfig.Perk.CreepyCount.Value <= 0)
             {
                 return;
             }

@@ -241,7 +241,7 @@ namespace RollOfTheScout
                     // An unknown item gives an empty name, which counts as not a berry, so
                     // drowsiness is applied.
                     if (!PerkIsBerryName(itemName))
-                        HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Drowsy, DownedPollInterval);
+                        HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Drowsy, 0.15f);   // +15 困倦
                 }
             }
         }

@@ -153,6 +153,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     /// </summary>
     private float _lastNewLevelTime = -999f;
     private readonly HashSet<string> _levelGranted = []; private readonly Dictionary<string, int> _levelGrantAttempts = [];
+    /// <summary>Start cannons already given to a Gunner this level, so a retry gives only the rest.</summary>
+    private readonly Dictionary<string, int> _gunnerCannonsGiven = [];
     private readonly HashSet<string> _initialApplied = [];
     private readonly HashSet<string> _initialStatusDone = [];
     private readonly HashSet<string> _joinSouls = []; private readonly Dictionary<string, float> _joinSoulAliveSince = [];

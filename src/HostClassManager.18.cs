@@ -296,16 +296,18 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                // Leaving the rope, or a character with no data, clears the timer, so the next
-                // hang counts from zero. While on the rope, Due keeps firing every full 3 s of
-                // hanging.
+                // Leaving the rope, or a character with no data, clears the timer and the once
+                // mark, so the next hang counts from zero. Within one hang the penalty is given
+                // once, when the first full 3 s have passed.
                 if (character.data == null || !character.data.isRopeClimbing)
                 {
                     Forget(key);                                    // 下绳 / 松开 → 重置
                     return;
                 }
+                if (Once(key + "|once", out _)) return;
                 if (Due(key, dt, 3f))
                 {
+                    MarkOnce(key + "|once");
                     // An amount of 1 is a full 100 points of injury in a single step.
                     HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Injury, 1f);   // +100 损伤
                     Instance.ShowToast("【挂绳易伤】" + Nick(character) + " 在绳索上挂太久了");

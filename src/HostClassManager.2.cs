@@ -144,6 +144,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             _pendingNewLevel = false;
             _levelGranted.Clear();
             _levelGrantAttempts.Clear();
+            _gunnerCannonsGiven.Clear();
             _avatarApplied.Clear();
             _avatarNextCheck.Clear();
             _atacvRopeCount.Clear();
@@ -735,22 +736,24 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             int grantedCount = 0;
-            // Each pass gives the whole plan again. grantedCount counts only this pass, and
-            // success needs every item to land in one pass.
-            foreach (string planned in plan)
+            // Each pass gives what the plan still holds: an item that lands leaves the cached
+            // plan, so a retry gives only what earlier passes could not.
+            List<string> pending = new List<string>(plan);
+            foreach (string planned in pending)
             {
                 if (HostApi.GiveItem(character, planned, out ItemSlot _))
                 {
                     grantedCount++;
+                    plan.Remove(planned);
                 }
             }
 
-            if (grantedCount >= plan.Count)
+            if (plan.Count == 0)
             {
                 _initialApplied.Add(id);
                 _initialAttempts.Remove(id);
                 _initialGrantPlan.Remove(id);
-                Plugin.Log.LogInfo($"[RollOfTheScout] 备战充分：{Nick(character)} 开局获得 {string.Join("、", plan)}。");
+                Plugin.Log.LogInfo($"[RollOfTheScout] 备战充分：{Nick(character)} 开局获得 {string.Join("、", pending)}。");
             }
             else
             {
@@ -758,7 +761,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 // The warning is written only on the first failure. Later retries are silent.
                 if (attempts == 0)
                 {
-                    Plugin.Log.LogWarning($"[RollOfTheScout] 备战充分：{Nick(character)} 物品发放失败，将在后续帧重试（已发 {grantedCount}/{plan.Count}）。");
+                    Plugin.Log.LogWarning($"[RollOfTheScout] 备战充分：{Nick(character)} 物品发放失败，将在后续帧重试（已发 {grantedCount}/{pending.Count}）。");
                 }
             }
         }
@@ -804,7 +807,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             // Example: 2 daggers and 1 blowgun give the plan [RitualDagger, RitualDagger,
-            // HealingDart Variant]. A pass succeeds only when all 3 gives succeed.
+            // HealingDart Variant]. The grant is done once all 3 have landed, in one pass or more.
             if (!_initialGrantPlan.TryGetValue(id, out List<string> assassinPlan))
             {
                 assassinPlan = new List<string>();
@@ -825,26 +828,29 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             int assassinGrantedCount = 0;
-            foreach (string planned in assassinPlan)
+            // As above, an item that lands leaves the cached plan, so a retry gives only the rest.
+            List<string> assassinPending = new List<string>(assassinPlan);
+            foreach (string planned in assassinPending)
             {
                 if (HostApi.GiveItemToInventorySlots(character, planned, out _))
                 {
                     assassinGrantedCount++;
+                    assassinPlan.Remove(planned);
                 }
             }
-            if (assassinGrantedCount >= assassinPlan.Count)
+            if (assassinPlan.Count == 0)
             {
                 _initialApplied.Add(id);
                 _initialAttempts.Remove(id);
                 _initialGrantPlan.Remove(id);
-                Plugin.Log.LogInfo($"[RollOfTheScout] 刺杀：{Nick(character)} 开局获得 {string.Join("、", ItemCounts(assassinPlan))}。");
+                Plugin.Log.LogInfo($"[RollOfTheScout] 刺杀：{Nick(character)} 开局获得 {string.Join("、", ItemCounts(assassinPending))}。");
             }
             else
             {
                 _initialAttempts[id] = attempts + 1;
                 if (attempts == 0)
                 {
-                    Plugin.Log.LogWarning($"[RollOfTheScout] 刺杀：{Nick(character)} 初始物品发放失败，将在后续帧重试（已发 {assassinGrantedCount}/{assassinPlan.Count}）。");
+                    Plugin.Log.LogWarning($"[RollOfTheScout] 刺杀：{Nick(character)} 初始物品发放失败，将在后续帧重试（已发 {assassinGrantedCount}/{assassinPending.Count}）。");
                 }
             }
         }

@@ -126,8 +126,7 @@ namespace RollOfTheScout
                 {
                     HostApi.SpawnItemAtFeet(character, "NestEgg");
                 }
-                // The backflip is forced wherever the egg went, with the backflip sound turned
-                // off.
+                // The backflip is forced wherever the egg went, as a failed one (succeeded false).
                 Instance.PerkForceEmote(character, PerkEmoteBackflip, succeeded: false);
                 Plugin.Log.LogInfo((object)("[RollOfTheScout] 林安的祝福：" + Nick(character) + " 获得大大蛋，并被迫做了一个失败的后空翻。"));
             }

@@ -136,11 +136,11 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             if (!HostApi.IsInventoryReady(c)) continue;   // 等 RemotePlayerData 指针补齐
             _levelGrantAttempts.TryGetValue(id, out int attempts);
             if (attempts >= 5) continue;
-            int granted = 0;
-            for (int i = 0; i < n; i++)
+            _gunnerCannonsGiven.TryGetValue(id, out int granted);
+            for (int i = granted; i < n; i++)
             {
-                // Stops at the first failed give. Items already given in this attempt stay, and
-                // each retry tries the full n again from zero.
+                // Stops at the first failed give. Items already given stay counted, and a retry
+                // gives only the cannons still missing.
                 if (!HostApi.GiveItemToInventorySlots(c, "ScoutCannonItem", out _)) break;
                 granted++;
             }
@@ -154,6 +154,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             else
             {
                 _levelGrantAttempts[id] = attempts + 1;
+                _gunnerCannonsGiven[id] = granted;
                 if (attempts == 0)
                     Plugin.Log.LogWarning($"[RollOfTheScout] 开炮：{Nick(c)} 童子军大炮发放失败（物品栏无空位？），将在后续帧重试。");
             }

@@ -34,16 +34,17 @@ namespace RollOfTheScout
 
                 // ① 状态值回退（诅咒）
                 float need = rec.CursePenalty - rec.CurseReverted;
-                // Remainders smaller than one step are never reverted here.
-                if (need >= StatusIncrement)
+                // Remainders smaller than one step are never reverted here; float noise just under
+                // a whole step still counts as that step.
+                if (need >= StatusIncrement - StatusPresenceEpsilon)
                 {
                     float cur = HostApi.GetStatus(target, CharacterAfflictions.STATUSTYPE.Curse);
                     // Only curse above the pre-penalty baseline is reverted, capped at what is
                     // still owed, and floored to whole steps. With a step of 0.025, 0.06 above
                     // baseline and 0.1 owed, this gives floor(2.4) = 2 steps, so 0.05 is reverted.
                     // If the curse has already dropped to the baseline, nothing is taken.
-                    float delta = Mathf.Floor(Mathf.Clamp(cur - rec.CurseBefore, 0f, need) / StatusIncrement)
-                        * StatusIncrement;
+                    float delta = Mathf.Floor(Mathf.Clamp(cur - rec.CurseBefore, 0f, need) / StatusIncrement
+                        + StatusPresenceEpsilon) * StatusIncrement;
                     if (delta >= StatusIncrement)
                     {
                         HostApi.ApplyStatus(target, CharacterAfflictions.STATUSTYPE.Curse, -delta);

@@ -401,6 +401,7 @@ namespace RollOfTheScout
             _initialGrantPlan.Remove(id);
             _levelGranted.Remove(id);
             _levelGrantAttempts.Remove(id);
+            _gunnerCannonsGiven.Remove(id);
             _initialStatusDone.Remove(id);
             // The old class's pending start curse and petrify re-applies go with it.
             _initialCurse.Remove(id);

@@ -90,6 +90,18 @@ public class ClassTests1
         Assert.Equal(0.1f, Status(bea, S.Curse), 3);
         Assert.Equal(10, bea.data.petrifyAmount);
         Assert.True(host.Logged("士气：领袖 Host 死亡，1 名存活玩家受罚"));
+
+        // The leader revives while only one step of Bea's morale curse is left above her baseline,
+        // and it comes back one step at a time: each step is reverted, the last one too.
+        bea.refs.afflictions.AddStatus(S.Curse, -0.075f);
+        Rpc(leader, "RPCA_ReviveAtPosition", Vector3.zero, true, 0);
+        for (int i = 0; i < 4; i++)
+        {
+            if (i > 0) bea.refs.afflictions.AddStatus(S.Curse, 0.025f);
+            host.Frames(7);
+        }
+        Assert.Equal(0f, Status(bea, S.Curse), 3);
+        Assert.True(host.Logged("士气回退完成：Bea 已回退 诅咒 10"));
     }
 
     [Fact]

@@ -246,6 +246,25 @@ public class ClassTests4
     }
 
     [Fact]
+    public void C30_Programmer_CopiedReductionUndoneAtNextCheck_PutsBackOnlyWhatItTook()
+    {
+        Host host = TestHost.Load("Host", "Bea").OnlyClass("Programmer");
+        ModConfig.Scout.Enabled.Value = true;
+        ModConfig.General.RandomAssign.Value = false;
+        ModConfig.Programmer.BugIntervalSeconds.Value = 0f;
+        ModConfig.Programmer.CheatCopyIntervalSeconds.Value = 2f;
+        host.EnterLevel().Frames(25);
+        Character prog = host.Characters.First(c => HostClassManager.Instance.GetClassOf(c) == ClassType.Programmer);
+        Assert.True(host.Logged("随机效果【集体】"));
+
+        // 集体 takes 2.5 injury and hunger off a programmer who has none; the next check undoes it.
+        host.Frames(20);
+        Assert.True(host.Logged("开挂·复制清理（开挂·复制·下一次检测）"));
+        Assert.Equal(0f, Status(prog, S.Injury));
+        Assert.Equal(0f, Status(prog, S.Hunger));
+    }
+
+    [Fact]
     public void C31_ATacv_LevelRope_Silence_DropHurtsPickupHeals_UseDoesNot()
     {
         Host host = TestHost.Load("Host").OnlyClass("ATacv");

@@ -214,6 +214,29 @@ public class DisplayTests
     }
 
     [Fact]
+    public void J10_OverlayMode_NoPerksAfterNewLevel_ClientPanelBackToClasses()
+    {
+        Host host = LoadAllM("Host", "Bea");
+        ModConfig.Perk.Enabled.Value = true;
+        ModConfig.Perk.Mode.Value = "叠加";
+        host.EnterLevel().Frames(85);
+        OnlyPerks(0, 0, 0, null);
+        UnityEngine.Object.FindFirstObjectByType<MapHandler>().GoToSegment(1);
+        host.Frames(25);
+        EngineLoop.HoldKey(KeyCode.Tab);
+        host.Frames(1);
+        string hostPanel = Overlay("ClassPanel");
+        Assert.Contains("Bea：M", hostPanel);
+
+        // The client gets the perk sources of the first level, then the empty list of the second.
+        PhotonStandIn.SetLocalPlayer(2, false);
+        Character.localCharacter = host.Characters[1];
+        foreach (PhotonStandIn.SentEvent e in Sent197()) ((IOnEventCallback)HostClassManager.Instance).OnEvent(e.ToEventData());
+        host.Frames(1);
+        Assert.Equal(hostPanel, Overlay("ClassPanel"));
+    }
+
+    [Fact]
     public void J11_OverheadName_ClassPrefixInPlayersColour()
     {
         Host host = LoadAllM("Host", "Bea", "Cai").EnterLevel();

@@ -220,6 +220,7 @@ namespace PeakNativeUi
             public string Last;
             public float LastSize;
             public int LastScreenHeight;
+            public int LastScreenWidth;
             public int LastVersion = -1;
         }
 
@@ -273,7 +274,7 @@ namespace PeakNativeUi
             return new Block { Root = rt, Bg = bg, Text = tmp, WidthFraction = widthFraction, Bold = bold };
         }
 
-        // b.Last 比的是同一份 Join 字符串，是便宜的 String.Equals；字体/屏高没变时整段直接返回，
+        // b.Last 比的是同一份 Join 字符串，是便宜的 String.Equals；字体/屏高/屏宽没变时整段直接返回，
         // 不碰 ForceMeshUpdate / preferredHeight（不会每帧做一次文本排版）。
         private static void SetBlock(Block b, string content, bool bold)
         {
@@ -289,12 +290,14 @@ namespace PeakNativeUi
             if (!b.Root.gameObject.activeSelf) b.Root.gameObject.SetActive(true);
 
             float size = CurrentFontSize();
-            // The font size follows screen height, so a resolution change must force a re-layout
-            // even when the text is the same.
-            if (content == b.Last && Mathf.Approximately(size, b.LastSize) && Screen.height == b.LastScreenHeight) return;
+            // The font size follows screen height and the block width screen width, so a
+            // resolution change must force a re-layout even when the text is the same.
+            if (content == b.Last && Mathf.Approximately(size, b.LastSize) && Screen.height == b.LastScreenHeight
+                && Screen.width == b.LastScreenWidth) return;
             b.Last = content;
             b.LastSize = size;
             b.LastScreenHeight = Screen.height;
+            b.LastScreenWidth = Screen.width;
 
             float panelW = Screen.width * b.WidthFraction;
             var t = b.Text;
