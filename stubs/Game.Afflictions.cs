@@ -6,7 +6,7 @@ namespace Peak.Afflictions
 {
     public abstract partial class Affliction
     {
-        /// <summary>2 is the sprint of the energy drink (HostClassManager.5 SprintAffliction).</summary>
+        /// <summary>2 is the sprint of the energy drink (HostClassManager SprintAffliction).</summary>
         public enum AfflictionType { InfiniteStamina, Blind, FasterBoi, DrowsyAffliction, Invincibility, Sunscreen }
 
         public Character character;

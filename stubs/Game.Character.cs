@@ -178,7 +178,7 @@ public partial class CharacterRefs
 public partial class CharacterAfflictions : MonoBehaviour
 {
     /// <summary>Index = (int)STATUSTYPE. 12 is a hazard that src names only by number; 14 is the flytrap
-    /// (NASA: 蛛网 / 捕蝇草 / 诅咒 = Web, 14, Curse); 13 is petrify (HostClassManager.5 PetrifyStatus).</summary>
+    /// (NASA: 蛛网 / 捕蝇草 / 诅咒 = Web, 14, Curse); 13 is petrify (HostClassManager PetrifyStatus).</summary>
     public enum STATUSTYPE
     {
         Injury, Hunger, Cold, Poison, Curse, Drowsy, Hot, Weight, Spores, Backlash, Thorns, Web, Status12, Petrify, Flytrap
