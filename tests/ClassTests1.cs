@@ -1,5 +1,5 @@
 // Classes C1-C8 end to end: start kit / statuses, a timed effect at its configured interval and an event
-// hook, each through Plugin on the host stand-in (issue 9).
+// hook, each through Plugin on the host stand-in.
 using System.Linq;
 using Peak.Afflictions;
 using Photon.Pun;

@@ -92,7 +92,7 @@ public class ClassTests2
         Character dancer = host.Characters[0], bea = host.Characters[1];
         Assert.Equal(ClassType.Dancer, HostClassManager.Instance.GetClassOf(dancer));
         Assert.Equal("A_Scout_Emote_BackFlip", dancer.refs.animations.currentEmote);
-        Assert.False(dancer.refs.animations.emoteSucceeded);          // a forced backflip always falls (issue 12 item 2)
+        Assert.False(dancer.refs.animations.emoteSucceeded);          // a forced backflip always falls
         Assert.True(host.Logged("狂热舞者：强制 Host 后空翻"));
 
         dancer.photonView.RPC("RPCA_PlayRemove", RpcTarget.All, "A_Scout_Emote_Dance", true);
@@ -188,7 +188,7 @@ public class ClassTests2
         Assert.Equal(0.1f, Status(bea, S.Injury), 3);
         Assert.True(host.Logged("黑魔法·血祭：Host 影响 1 名人类玩家"));
 
-        // 反噬：半径内每名玩家诅咒 +5、石化 +5 (issue 12 item 3)
+        // 反噬：半径内每名玩家诅咒 +5、石化 +5
         OnlyWeight(ModConfig.Mage, "WeightBacklash");
         Spawn("GuidebookPageScroll Variant", mage).Consume(mage.photonView.ViewID);
         host.Frames(2);

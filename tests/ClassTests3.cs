@@ -1,4 +1,4 @@
-// Classes C17-C24 end to end through Plugin on the host stand-in (issue 9).
+// Classes C17-C24 end to end through Plugin on the host stand-in.
 using Photon.Pun;
 using RollOfTheScout;
 using UnityEngine;
@@ -222,7 +222,7 @@ public class ClassTests3
         host.Frames(10);
         Assert.Equal("ScoutCannonItem", gun.player.itemSlots[1].ToString());
 
-        // 炸膛：吃下带刺浆果受伤，下一次轮询炸药放入空物品栏；物品栏全满时才塞入主手 (issue 12 item 5)
+        // 炸膛：吃下带刺浆果受伤，下一次轮询炸药放入空物品栏；物品栏全满时才塞入主手
         Spawn("Prickleberry_Red", gun).Consume(gun.photonView.ViewID);
         host.Frames(6);
         Assert.Equal("Dynamite", gun.player.itemSlots[2].ToString());

@@ -1,4 +1,4 @@
-// Classes C25-C31 end to end through Plugin on the host stand-in (issue 9).
+// Classes C25-C31 end to end through Plugin on the host stand-in.
 using System.Linq;
 using Photon.Pun;
 using RollOfTheScout;
@@ -84,7 +84,7 @@ public class ClassTests4
         Assert.Equal(0.75f, Status(bea, S.Injury), 3);
         Assert.True(host.Logged("喂给昏迷队友 → 零号守则"));
 
-        // 童军的盛情：开启复制宝石，第 1 格的毅力复制进空格：饥饿 -0.1；物品栏全满时复制失败，无效果 (issue 12 item 10)
+        // 童军的盛情：开启复制宝石，第 1 格的毅力复制进空格：饥饿 -0.1；物品栏全满时复制失败，无效果
         miles.refs.afflictions.SetStatus(S.Hunger, 0.3f);
         HostApi.GiveItemForceHold(miles, "Amulet_Clone", out Item clone);
         Peak.AmuletBase cloneGem = clone.GetComponent<Peak.AmuletBase>();
@@ -177,7 +177,7 @@ public class ClassTests4
         Assert.Equal(0.1f, Status(astro, S.Poison), 3);
         Assert.Single(host.Lines, l => l.Contains("太空食品安全：Host"));
 
-        // Issue 12 item 6: a roasted worm is allowed space food; a picked-up mushroom is food and stays as it is
+        // A roasted worm is allowed space food; a picked-up mushroom is food and stays as it is
         Item worm = Spawn("EarlyWorm", astro);
         worm.GetComponent<ItemCooking>().FinishCooking();
         host.Frames(6);

@@ -51,7 +51,7 @@ public class DisplayTests
         EngineLoop.HoldKey(KeyCode.Tab);
         host.Frames(1);
         Assert.Equal(new[] { "[职业分配] 按 Tab 显示", "Host：M", "Bea：M", "Cai：M", "[职业介绍] M" }, GUI.DrawnText.Take(5));
-        // Issue 8 item 1: the intro of an M is M's text.
+        // The intro of an M is M's text.
         Assert.StartsWith("关键词：负面状态转化", GUI.DrawnText[5]);
         Assert.Contains("\n【负面转化】", GUI.DrawnText[5]);
         Assert.DoesNotContain("自然", GUI.DrawnText[5]);
@@ -90,7 +90,7 @@ public class DisplayTests
     [Fact]
     public void J8_NativeOverlay_OpenPanelShowsNewIntroAfterReclass_NewPerksOnHostAndClient()
     {
-        // Issue 12 item 8: the local player's reclass shows the new intro at once.
+        // The local player's reclass shows the new intro at once.
         Host host = LoadAllM("Host");
         host.EnterLevel().Frames(2);
         ModConfig.Doctor.Enabled.Value = true;
@@ -101,7 +101,7 @@ public class DisplayTests
         host.Frames(1);
         Assert.Contains("[职业介绍] 医生", Overlay("ClassIntro"));
 
-        // Issue 12 item 9: a perk reroll on the host, then the host's new perk sources on a client.
+        // A perk reroll on the host, then the host's new perk sources on a client.
         host = TestHost.Load("Host", "Bea");
         OnlyPerks(1, 0, 0, "coldResist");
         host.EnterLevel().Frames(25);

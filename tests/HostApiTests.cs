@@ -1,4 +1,4 @@
-// Issue 4: HostApi, the plug-in's host-side calls into the game, as its callers use it. A class's timed
+// HostApi, the plug-in's host-side calls into the game, as its callers use it. A class's timed
 // status change and the Programmer's wrap are C1's and C30's tests (ClassTests1/4).
 using System.Linq;
 using System.Reflection;

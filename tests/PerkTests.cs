@@ -55,7 +55,7 @@ public class PerkTests
         }
 
         // Next level, default pool with 怪谈-启用 = false: a new draw without any creepy perk,
-        // though most are creepy only by id (issue 8 item 5).
+        // though most are creepy only by id.
         host.Frames(80);   // past the 8 s new-level window
         ModConfig.Perk.CreepyEnabled.Value = false;
         OnlyPerks(2, 2, 1, null);
@@ -75,7 +75,7 @@ public class PerkTests
         foreach (Character c in host.Characters)
         {
             Assert.NotEqual(ClassType.None, HostClassManager.Instance.GetClassOf(c));
-            Assert.NotEmpty(PerksOf(c));   // issue 8 item 4
+            Assert.NotEmpty(PerksOf(c));
         }
         ModConfig.Perk.Mode.Value = "Overlay";
         Assert.False((bool)Call("PerkModeReplacesClass"));
@@ -93,7 +93,7 @@ public class PerkTests
         Character c = host.Characters[0];
         Assert.Equal(0.2f, Status(c, ST.Curse), 3);
 
-        // Albinism: +0.025 Hot every 5 s in the day (issue 8 item 2), none at night.
+        // Albinism: +0.025 Hot every 5 s in the day, none at night.
         host.Frames(52);
         Assert.Equal(0.025f, Status(c, ST.Hot), 3);
         DayNightManager.instance.timeOfDay = 20f;
@@ -101,7 +101,7 @@ public class PerkTests
         Assert.Equal(0.025f, Status(c, ST.Hot), 3);
         DayNightManager.instance.timeOfDay = 9f;
 
-        // fastingPlus: hunger above 0.25 goes back to 0 within a second; 0.2 is kept (issue 8 item 3).
+        // fastingPlus: hunger above 0.25 goes back to 0 within a second; 0.2 is kept.
         c.refs.afflictions.SetStatus(ST.Hunger, 0.2f);
         host.Frames(12);
         Assert.Equal(0.2f, Status(c, ST.Hunger), 3);

@@ -43,7 +43,7 @@ public class SystemTests
         Assert.True(InOrder(cfg, "通用", "先驱", "领袖", "后勤", "医生", "词条"));
         Assert.Matches(@"\[医生\][^\[]*最大人数 = 3", cfg);
 
-        // Issue 12 item 1: a file already in order is written back byte for byte; edits don't grow it.
+        // A file already in order is written back byte for byte; edits don't grow it.
         File.WriteAllText(host.Plugin.Config.ConfigFilePath, cfg);
         host.Frames(1, 1000f);
         Assert.Equal(cfg, host.CfgText());
