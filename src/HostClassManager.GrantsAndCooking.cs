@@ -253,7 +253,7 @@ namespace RollOfTheScout
             {
                 Target = curse,
                 NextCheck = Time.time + 2f,
-                Deadline = Time.time + MilesCurseSlowRetrySeconds,
+                Deadline = Time.time + 20f,
             };
         }
 
