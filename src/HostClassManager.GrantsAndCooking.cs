@@ -252,7 +252,7 @@ namespace RollOfTheScout
             _initialCurse[id] = new InitialCurseGrant
             {
                 Target = curse,
-                NextCheck = Time.time + 2f,
+                NextCheck = Time.time + InitialCurseRecheckDelay,
                 Deadline = Time.time + 20f,
             };
         }
@@ -284,7 +284,7 @@ namespace RollOfTheScout
             // At most two reapplications follow the first set, so the curse is set three times at
             // most. The give-up is logged only as a warning, since the host may not see the value
             // a client holds.
-            if (grant.Retries >= 2 || Time.time >= grant.Deadline)
+            if (grant.Retries >= InitialCurseMaxRetries || Time.time >= grant.Deadline)
             {
                 Plugin.Log.LogWarning("[RollOfTheScout] 开局诅咒校正结束："
                     + Nick(character) + " 主机可见 " + (current * 100f).ToString("0.#")
@@ -298,7 +298,7 @@ namespace RollOfTheScout
             // when an earlier set arrived late.
             HostApi.SetStatusAbsolute(character, CharacterAfflictions.STATUSTYPE.Curse, grant.Target);
             grant.Retries++;
-            grant.NextCheck = Time.time + 2f;
+            grant.NextCheck = Time.time + InitialCurseRecheckDelay;
             Plugin.Log.LogInfo("[RollOfTheScout] 开局诅咒补发（第 " + grant.Retries + " 次）："
                 + Nick(character) + " 校正为 " + (grant.Target * 100f).ToString("0.#"));
         }
@@ -317,7 +317,7 @@ namespace RollOfTheScout
             _petrifyRestores[id] = new PetrifyRestore
             {
                 Target = percent,
-                NextCheck = Time.time + 1.5f,
+                NextCheck = Time.time + PetrifyRecheckDelay,
                 Deadline = Time.time + PetrifyRestoreTimeout,
                 Reason = "开局石化",
             };
@@ -345,7 +345,7 @@ namespace RollOfTheScout
                     continue;
                 int attempts;
                 _levelGrantAttempts.TryGetValue(id, out attempts);
-                if (attempts >= 5)
+                if (attempts >= MaxGrantAttempts)
                     continue;
 
                 List<WeightedItem> pool = type == ClassType.Explorer
@@ -397,7 +397,7 @@ namespace RollOfTheScout
                     continue;
                 int attempts;
                 _levelGrantAttempts.TryGetValue(id, out attempts);
-                if (attempts >= 5)
+                if (attempts >= MaxGrantAttempts)
                     continue;
                 // Every book first tries the inventory and then the ground, and a ground spawn
                 // counts as delivered. The player is marked done only when all books land. A retry
@@ -454,7 +454,7 @@ namespace RollOfTheScout
                     continue;
                 int attempts;
                 _levelGrantAttempts.TryGetValue(id, out attempts);
-                if (attempts >= 5)
+                if (attempts >= MaxGrantAttempts)
                     continue;
                 // Same delivery and retry rules as the Necromancer books: inventory first, then
                 // the ground, and the full count again on each retry.
@@ -737,7 +737,7 @@ namespace RollOfTheScout
                 if (!HostApi.IsInventoryReady(character)) continue;
                 int attempts;
                 _initialAttempts.TryGetValue(id, out attempts);
-                if (attempts >= 5) continue;
+                if (attempts >= MaxGrantAttempts) continue;
                 int done = 0;
                 for (int i = 0; i < count; i++)
                 {
@@ -773,7 +773,7 @@ namespace RollOfTheScout
                 if (!HostApi.IsInventoryReady(character)) continue;
                 int attempts;
                 _levelGrantAttempts.TryGetValue(id, out attempts);
-                if (attempts >= 5) continue;
+                if (attempts >= MaxGrantAttempts) continue;
                 int done = 0;
                 for (int i = 0; i < count; i++)
                 {

@@ -582,7 +582,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             {
                 _joinSoulAliveSince[id] = Time.time;
             }
-            else if (Time.time - since >= 2f)
+            else if (Time.time - since >= JoinSoulSettleSeconds)
             {
                 // After removal, the next frame's candidate filter includes this player, and the
                 // Ensure* methods give what was held back.
@@ -717,7 +717,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             _initialAttempts.TryGetValue(id, out int attempts);
             // After 5 failed frames this player gets nothing more this run. _initialAttempts is
             // cleared only by BeginRun and EndRun.
-            if (attempts >= 5)
+            if (attempts >= MaxGrantAttempts)
             {
                 continue;
             }
@@ -801,7 +801,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             _initialAttempts.TryGetValue(id, out int attempts);
-            if (attempts >= 5)
+            if (attempts >= MaxGrantAttempts)
             {
                 continue;
             }
@@ -957,7 +957,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             _initialAttempts.TryGetValue(id, out int attempts);
-            if (attempts >= 5)
+            if (attempts >= MaxGrantAttempts)
             {
                 continue;
             }
@@ -1019,7 +1019,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
 
             _initialAttempts.TryGetValue(id, out int attempts);
-            if (attempts >= 5)
+            if (attempts >= MaxGrantAttempts)
             {
                 continue;
             }
