@@ -122,7 +122,7 @@ namespace RollOfTheScout
                 }
                 // If the inventory call returns false, the egg is spawned at the character's feet
                 // instead, so one egg is produced either way.
-                if (!HostApi.GiveItemToInventorySlots(character, "NestEgg", out var used))
+                if (!HostApi.GiveItemToInventorySlots(character, "NestEgg", out _))
                 {
                     HostApi.SpawnItemAtFeet(character, "NestEgg");
                 }
@@ -196,15 +196,15 @@ namespace RollOfTheScout
                     // Unity's == null also treats destroyed objects as null.
                     if (!(prefab == null))
                     {
-                        string text = prefab.gameObject.name;
-                        if (IsFoodName(text))
+                        string itemName = prefab.gameObject.name;
+                        if (IsFoodName(itemName))
                         {
                             // Everything with this name is removed. The log line is written only
                             // when the returned count is above zero, but the loop breaks either
                             // way.
-                            if (HostApi.RemoveItemsFromInventorySlots(character, text) > 0)
+                            if (HostApi.RemoveItemsFromInventorySlots(character, itemName) > 0)
                             {
-                                Plugin.Log.LogInfo((object)("[RollOfTheScout] 辟谷养生·负：" + Nick(character) + " 的 " + text + " 自动消失。"));
+                                Plugin.Log.LogInfo((object)("[RollOfTheScout] 辟谷养生·负：" + Nick(character) + " 的 " + itemName + " 自动消失。"));
                             }
                             break;
                         }

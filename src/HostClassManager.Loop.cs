@@ -307,14 +307,14 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                     if (IsDead(c)) continue;
                     // Only positive settings become negative deltas. Zero or negative settings
                     // send 0, so this cleanse can never add poison or spores.
-                    float delta1Cleanse = cleansePoison > 0f ? -cleansePoison : 0f;
-                    float delta2Cleanse = cleanseSpores > 0f ? -cleanseSpores : 0f;
+                    float poisonDelta = cleansePoison > 0f ? -cleansePoison : 0f;
+                    float sporesDelta = cleanseSpores > 0f ? -cleanseSpores : 0f;
                     HostApi.ApplyStatusPair(
                         c,
                         CharacterAfflictions.STATUSTYPE.Poison,
-                        delta1Cleanse,
+                        poisonDelta,
                         CharacterAfflictions.STATUSTYPE.Spores,
-                        delta2Cleanse);
+                        sporesDelta);
                 }
             }
         }
@@ -448,11 +448,11 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             }
         }
 
-        _veltavanSliplTimer += dt;
-        var daiSliplInt = ModConfig.Veltavan.SlipIntervalSeconds.Value;
-        if (daiSliplInt > 0f && _veltavanSliplTimer >= daiSliplInt)
+        _veltavanSlipTimer += dt;
+        var daiSlipInt = ModConfig.Veltavan.SlipIntervalSeconds.Value;
+        if (daiSlipInt > 0f && _veltavanSlipTimer >= daiSlipInt)
         {
-            _veltavanSliplTimer = 0f;
+            _veltavanSlipTimer = 0f;
             if (_ledger.HasClassInRoom(ClassType.Veltavan))
             {
                 foreach (var c in characters)
@@ -616,12 +616,12 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         if (cookStoveInt > 0f && _cookStoveTimer >= cookStoveInt)
         {
             _cookStoveTimer = 0f;
-            int copCount = Mathf.Max(1, ModConfig.Cook.StoveCountPerInterval.Value);
+            int stoveCount = Mathf.Max(1, ModConfig.Cook.StoveCountPerInterval.Value);
             foreach (var c in characters)
             {
                 if (_ledger.GetClass(c) != ClassType.Cook) continue;
                 if (IsDead(c)) continue;
-                for (int i = 0; i < copCount; i++)
+                for (int i = 0; i < stoveCount; i++)
                     GrantStove(c, "后勤保障");
             }
         }

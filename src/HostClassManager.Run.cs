@@ -128,7 +128,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         // in the new-level block below clears these sets, so starting items are given once per
         // run, not once per level.
         EnsureInitialStatuses(initialEffectCandidates);
-        EnsureCharacterEffects(initialEffectCandidates);
+        EnsureLogisticianBackpacks(initialEffectCandidates);
         EnsureAssassinItems(initialEffectCandidates);
         EnsureChallengerItems(initialEffectCandidates);
         EnsureMasterChefStove(initialEffectCandidates);
@@ -216,7 +216,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         _scoutAllyHungerTimer = 0f;
         _dancerDanceTimer = 0f;
         _veltavanVoiceTimer = 0f;
-        _veltavanSliplTimer = 0f;
+        _veltavanSlipTimer = 0f;
         _veltavanEggTimer = 0f;
         _veltavanEggStaminaTimer = 0f;
         _veltavanAllSameTimer = 0f;
@@ -686,7 +686,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     }
 
     // 备战充分：开局按物品池抽取配置数量的物品发放。
-    private void EnsureCharacterEffects(List<Character> characters)
+    private void EnsureLogisticianBackpacks(List<Character> characters)
     {
         if (!_ledger.HasClassInRoom(ClassType.Logistician))
         {

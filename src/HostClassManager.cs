@@ -75,7 +75,7 @@ namespace RollOfTheScout
         private float _scoutAllyHungerTimer;
         private float _dancerDanceTimer;
         private float _veltavanVoiceTimer;
-        private float _veltavanSliplTimer;
+        private float _veltavanSlipTimer;
         private float _veltavanEggTimer;
         private float _veltavanEggStaminaTimer;
         private float _veltavanAllSameTimer;
@@ -321,11 +321,11 @@ namespace RollOfTheScout
             string id = _ledger.IdOf(character);
             if (string.IsNullOrEmpty(id)) return;
 
-            float gu;
+            float guard;
             // The guard is stamped before the budget, class and reassignment checks. Rejected
             // attempts therefore also start the window. An emote at t=10.0 blocks every further
             // try by this character until t=10.5, even if it was refused for an exhausted budget.
-            if (_reclassGuardUntil.TryGetValue(id, out gu) && Time.time < gu) return;
+            if (_reclassGuardUntil.TryGetValue(id, out guard) && Time.time < guard) return;
             _reclassGuardUntil[id] = Time.time + ReclassDedupWindow;
 
             // A budget of 0 or below always fails the check, since used starts at 0. Reclassing is
