@@ -54,7 +54,7 @@ namespace RollOfTheScout
             /// Only these four clip names can ever be forced by this perk; adding a name here makes
             /// it eligible.
             /// </summary>
-            private static readonly string[] Emotes = new string[4] { "A_Scout_Emote_Nono", "A_Scout_Emote_Dance", "A_Scout_Emote_Dance1", "A_Scout_Emote_Dance2" };
+            private static readonly string[] Emotes = new string[] { "A_Scout_Emote_Nono", "A_Scout_Emote_Dance", "A_Scout_Emote_Dance1", "A_Scout_Emote_Dance2" };
 
             public override string DescEn => "Every 60 s you are forced to perform an emote (never play-dead or backflip).";
 
@@ -128,7 +128,7 @@ namespace RollOfTheScout
                 }
                 // The backflip is forced wherever the egg went, as a failed one (succeeded false).
                 Instance.PerkForceEmote(character, PerkEmoteBackflip, succeeded: false);
-                Plugin.Log.LogInfo((object)("[RollOfTheScout] 林安的祝福：" + Nick(character) + " 获得大大蛋，并被迫做了一个失败的后空翻。"));
+                Plugin.Log.LogInfo("[RollOfTheScout] 林安的祝福：" + Nick(character) + " 获得大大蛋，并被迫做了一个失败的后空翻。");
             }
         }
 
@@ -162,7 +162,7 @@ namespace RollOfTheScout
             /// These are case-insensitive substring keywords matched against the prefab object
             /// name. Any name containing one counts, so "NestEgg" matches "Egg".
             /// </summary>
-            internal static readonly string[] FoodKeywords = new string[24]
+            internal static readonly string[] FoodKeywords = new string[]
             {
                 "Berry", "Banana", "Muffin", "Marshmallow", "Cookie", "Candy", "Food", "Egg", "Milk", "Drink",
                 "Soup", "Stew", "Meat", "Fish", "Mushroom", "Root", "Aloe", "Granola", "TrailMix", "Lollipop",
@@ -183,10 +183,9 @@ namespace RollOfTheScout
                 {
                     return;
                 }
-                ItemSlot[] itemSlots = character.player.itemSlots;
                 // Only the first matching food slot is handled each tick, because of the break
                 // below. Several foods are cleared over successive ticks, one name per tick.
-                foreach (ItemSlot slot in itemSlots)
+                foreach (ItemSlot slot in character.player.itemSlots)
                 {
                     if (slot == null || slot.IsEmpty())
                     {
@@ -204,7 +203,7 @@ namespace RollOfTheScout
                             // way.
                             if (HostApi.RemoveItemsFromInventorySlots(character, itemName) > 0)
                             {
-                                Plugin.Log.LogInfo((object)("[RollOfTheScout] 辟谷养生·负：" + Nick(character) + " 的 " + itemName + " 自动消失。"));
+                                Plugin.Log.LogInfo("[RollOfTheScout] 辟谷养生·负：" + Nick(character) + " 的 " + itemName + " 自动消失。");
                             }
                             break;
                         }

@@ -406,8 +406,7 @@ namespace RollOfTheScout
                 for (int i = 0; i < count; i++)
                 {
                     ItemSlot placed;
-                    bool ok = HostApi.GiveItemToInventorySlots(character, "BookOfBones", out placed);
-                    if (ok) { done++; continue; }
+                    if (HostApi.GiveItemToInventorySlots(character, "BookOfBones", out placed)) { done++; continue; }
                     Item ground = HostApi.SpawnItemAtFeet(character, "BookOfBones");
                     if (ground != null) { done++;
                         Plugin.Log.LogInfo("[RollOfTheScout] 骸骨：" + Nick(character)
@@ -463,8 +462,7 @@ namespace RollOfTheScout
                 for (int i = 0; i < count; i++)
                 {
                     ItemSlot placed;
-                    bool ok = HostApi.GiveItemToInventorySlots(character, flagPrefab, out placed);
-                    if (ok) { done++; continue; }
+                    if (HostApi.GiveItemToInventorySlots(character, flagPrefab, out placed)) { done++; continue; }
                     Item ground = HostApi.SpawnItemAtFeet(character, flagPrefab);
                     if (ground != null) { done++;
                         Plugin.Log.LogInfo("[RollOfTheScout] 执旗：" + Nick(character)
@@ -699,8 +697,7 @@ namespace RollOfTheScout
         bool GrantStove(Character character, string reason)
         {
             ItemSlot slot;
-            bool stored = HostApi.GiveItemToInventorySlots(character, "PortableStovetopItem", out slot);
-            if (stored)
+            if (HostApi.GiveItemToInventorySlots(character, "PortableStovetopItem", out slot))
             {
                 Plugin.Log.LogInfo("[RollOfTheScout] " + reason + "：" + Nick(character)
                                     + " 物品栏获得 1 个便携烤炉。");
