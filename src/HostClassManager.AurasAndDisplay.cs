@@ -956,15 +956,15 @@ namespace RollOfTheScout
             float lineHeight = _classListStyle.fontSize * 1.6f;
             // One extra row is reserved for the title.
             int rowCount = lines.Count + 1;
-            float height = lineHeight * rowCount + PetrifyRestoreTimeout;
-            Rect panel = new Rect(Screen.width - width - PetrifyRestoreTimeout, PetrifyRestoreTimeout, width, height);
-            GUI.color = new Color(0f, 0f, 0f, MoraleRevertRecheckDelay);
+            float height = lineHeight * rowCount + 12f;
+            Rect panel = new Rect(Screen.width - width - 12f, 12f, width, height);
+            GUI.color = new Color(0f, 0f, 0f, 0.6f);
             GUI.DrawTexture(panel, Texture2D.whiteTexture);
             GUI.color = Color.white;
-            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f, panel.width - MilesCurseSlowRetrySeconds, lineHeight), title, _classListTitleStyle);
+            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f, panel.width - 20f, lineHeight), title, _classListTitleStyle);
             for (int index = 0; index < lines.Count; index++)
             {
-                GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + lineHeight * (index + 1), panel.width - MilesCurseSlowRetrySeconds, lineHeight), lines[index], _classListStyle);
+                GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + lineHeight * (index + 1), panel.width - 20f, lineHeight), lines[index], _classListStyle);
             }
             // The intro panel sits 8 px below the list, so it is drawn only while the list is
             // visible.
@@ -1007,13 +1007,13 @@ namespace RollOfTheScout
             GUIContent body = new GUIContent(string.Join("\n", lines.ToArray()));
             // Body height is measured with word wrap at the label width, so a long intro makes the
             // panel taller.
-            float bodyHeight = _classIntroStyle.CalcHeight(body, width - MilesCurseSlowRetrySeconds);
-            Rect panel = new Rect(Screen.width - width - PetrifyRestoreTimeout, top, width, headerHeight + bodyHeight + 16f);
-            GUI.color = new Color(0f, 0f, 0f, MoraleRevertRecheckDelay);
+            float bodyHeight = _classIntroStyle.CalcHeight(body, width - 20f);
+            Rect panel = new Rect(Screen.width - width - 12f, top, width, headerHeight + bodyHeight + 16f);
+            GUI.color = new Color(0f, 0f, 0f, 0.6f);
             GUI.DrawTexture(panel, Texture2D.whiteTexture);
             GUI.color = Color.white;
-            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f, panel.width - MilesCurseSlowRetrySeconds, headerHeight), title, _classIntroTitleStyle);
-            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + headerHeight, panel.width - MilesCurseSlowRetrySeconds, bodyHeight), body, _classIntroStyle);
+            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f, panel.width - 20f, headerHeight), title, _classIntroTitleStyle);
+            GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + headerHeight, panel.width - 20f, bodyHeight), body, _classIntroStyle);
         }
 
         private void DrawToasts()
@@ -1037,15 +1037,15 @@ namespace RollOfTheScout
             float width = Screen.width * 0.45f;
             float lineHeight = _toastStyle.fontSize * 1.6f;
             // The toast panel grows by one line per queued toast.
-            float panelHeight = lineHeight * _toasts.Count + PetrifyRestoreTimeout;
-            Rect panel = new Rect(PetrifyRestoreTimeout, PetrifyRestoreTimeout, width, panelHeight);
-            GUI.color = new Color(0f, 0f, 0f, MoraleRevertRecheckDelay);
+            float panelHeight = lineHeight * _toasts.Count + 12f;
+            Rect panel = new Rect(12f, 12f, width, panelHeight);
+            GUI.color = new Color(0f, 0f, 0f, 0.6f);
             GUI.DrawTexture(panel, Texture2D.whiteTexture);
             GUI.color = Color.white;
 
             for (int index = 0; index < _toasts.Count; index++)
             {
-                GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + lineHeight * index, panel.width - MilesCurseSlowRetrySeconds, lineHeight), _toasts[index], _toastStyle);
+                GUI.Label(new Rect(panel.x + 10f, panel.y + 6f + lineHeight * index, panel.width - 20f, lineHeight), _toasts[index], _toastStyle);
             }
         }
 

@@ -685,7 +685,7 @@ namespace RollOfTheScout
             Vector2 rnd = UnityEngine.Random.insideUnitCircle;
             // A near-zero random vector would normalize to zero and put the revive point on the
             // mage. Falling back to Vector2.right keeps the distance.
-            if (rnd.sqrMagnitude < StatusPresenceEpsilon) rnd = Vector2.right;
+            if (rnd.sqrMagnitude < 0.0001f) rnd = Vector2.right;
             rnd = rnd.normalized * radius;
             return mage.Center + new Vector3(rnd.x, 0f, rnd.y) + Vector3.up * 0.5f;
         }

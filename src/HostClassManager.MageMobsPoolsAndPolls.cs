@@ -111,7 +111,7 @@ namespace RollOfTheScout
             Vector2 c = UnityEngine.Random.insideUnitCircle;
             // A near-zero random vector cannot be normalized to length one, so a fixed direction
             // is used instead. Without it the spawn could land on the caster.
-            if (c.sqrMagnitude < StatusPresenceEpsilon) c = Vector2.right;
+            if (c.sqrMagnitude < 0.0001f) c = Vector2.right;
             // Places the spawn exactly d away on the horizontal plane. E.g. d = 3 and c = (0.3,
             // 0.4) normalize to (0.6, 0.8), giving an offset of (1.8, 0, 2.4).
             c = c.normalized * d;
@@ -151,7 +151,7 @@ namespace RollOfTheScout
             float d = Mathf.Max(1f, ModConfig.Mage.RevenantDistance.Value);
             float chase = Mathf.Max(1f, ModConfig.Mage.RevenantChaseTime.Value);
             Vector2 c = UnityEngine.Random.insideUnitCircle;
-            if (c.sqrMagnitude < StatusPresenceEpsilon) c = Vector2.right;
+            if (c.sqrMagnitude < 0.0001f) c = Vector2.right;
             c = c.normalized * d;
             Vector3 spawnPos = mage.Center + new Vector3(c.x, 0f, c.y);
 
