@@ -146,14 +146,14 @@ namespace RollOfTheScout
 
             // At most five toasts are kept, and the oldest is dropped first. The two lists are
             // parallel by index, so every add and removal must touch both.
-            if (_toasts.Count >= 5)
+            if (_toasts.Count >= ToastMaxCount)
             {
                 _toasts.RemoveAt(0);
                 _toastExpiries.RemoveAt(0);
             }
             _toasts.Add(text);
             // Each toast lives 8 seconds of Time.time from when it was queued.
-            _toastExpiries.Add(Time.time + 8f);
+            _toastExpiries.Add(Time.time + ToastDuration);
             // The version bump is what tells the native overlay, through SetToast, that the queue
             // changed.
             _toastVersion++;
@@ -208,7 +208,7 @@ namespace RollOfTheScout
                 if (pressed)
                 {
                     // Each press restarts the five second window rather than extending it.
-                    _classListPressUntil = Time.time + 5f;
+                    _classListPressUntil = Time.time + ClassListPressDuration;
                 }
             }
 
@@ -662,13 +662,13 @@ namespace RollOfTheScout
                 {
                     // Kind 2 repeats ShowToast's queueing but does not broadcast, so a toast
                     // received from the host is not sent out again.
-                    if (_toasts.Count >= 5)
+                    if (_toasts.Count >= ToastMaxCount)
                     {
                         _toasts.RemoveAt(0);
                         _toastExpiries.RemoveAt(0);
                     }
                     _toasts.Add(data);
-                    _toastExpiries.Add(Time.time + 8f);
+                    _toastExpiries.Add(Time.time + ToastDuration);
                     _toastVersion++;
                 }
             }

@@ -587,7 +587,7 @@ namespace RollOfTheScout
                     ex.CursePenalty += cursePenalty;
                     ex.PetrifyPenalty += petrifyPenalty;
                     ex.NextCheck = now;
-                    ex.Deadline = now + 6f;
+                    ex.Deadline = now + MoraleRevertTimeout;
                 }
                 else
                 {
@@ -599,7 +599,7 @@ namespace RollOfTheScout
                         PetrifyBefore = petrifyBefore,
                         PetrifyPenalty = petrifyPenalty,
                         NextCheck = now,
-                        Deadline = now + 6f
+                        Deadline = now + MoraleRevertTimeout
                     };
                 }
                 reverted++;

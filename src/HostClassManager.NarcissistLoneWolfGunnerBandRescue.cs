@@ -28,7 +28,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             _levelGrantAttempts.TryGetValue(id, out int attempts);
             // After 5 failed attempts this player is skipped for the rest of the ledger state.
             // Success removes the counter.
-            if (attempts >= 5) continue;                   // 重试封顶，防止背包结构怪异时无限重试
+            if (attempts >= MaxGrantAttempts) continue;    // 重试封顶，防止背包结构怪异时无限重试
             var needed = new List<string>();
             // The list holds n copies of the same name. For example, n = 3 gives three entries.
             for (int i = 0; i < n; i++) needed.Add(required);
@@ -135,7 +135,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             if (IsDead(c)) continue;
             if (!HostApi.IsInventoryReady(c)) continue;   // 等 RemotePlayerData 指针补齐
             _levelGrantAttempts.TryGetValue(id, out int attempts);
-            if (attempts >= 5) continue;
+            if (attempts >= MaxGrantAttempts) continue;
             _gunnerCannonsGiven.TryGetValue(id, out int granted);
             for (int i = granted; i < n; i++)
             {
@@ -586,7 +586,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             if (_narcissistSunscreenGuardUntil.TryGetValue(id, out float until) && Time.time < until)
                 return;    // 已在 1.5 秒内触发过，避免重复
             // For 1.5 s after a trigger, further calls for this player are ignored.
-            _narcissistSunscreenGuardUntil[id] = Time.time + 1.5f;
+            _narcissistSunscreenGuardUntil[id] = Time.time + NarcissistSunscreenDedupWindow;
         }
 
         float stamina = ModConfig.Narcissist.RefinedStamina.Value;

@@ -498,7 +498,7 @@ namespace RollOfTheScout
         {
             // At most three feeds run per call, which spreads spawns across frames. The backlog
             // drains over later calls.
-            for (int i = 0; i < 3 && _transientFeeds.Count > 0; i++)
+            for (int i = 0; i < TransientFeedsPerFrame && _transientFeeds.Count > 0; i++)
             {
                 ExecuteTransientFeed(_transientFeeds.Dequeue());
             }
