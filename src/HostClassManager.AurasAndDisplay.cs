@@ -500,7 +500,7 @@ namespace RollOfTheScout
                 {
                     continue;
                 }
-                List<string> sources2 = new List<string>(perks.Count);
+                List<string> playerSources = new List<string>(perks.Count);
                 for (int pi = 0; pi < perks.Count; pi++)
                 {
                     Perk p = perks[pi];
@@ -511,14 +511,14 @@ namespace RollOfTheScout
                         continue;
                     }
                     string source = SourceOf(p);
-                    if (!sources2.Contains(source))
+                    if (!playerSources.Contains(source))
                     {
-                        sources2.Add(source);
+                        playerSources.Add(source);
                     }
                 }
-                if (sources2.Count > 0)
+                if (playerSources.Count > 0)
                 {
-                    sources.Add(new KeyValuePair<int, string>(sourcePlayer.ActorNumber, string.Join("、", sources2.ToArray())));
+                    sources.Add(new KeyValuePair<int, string>(sourcePlayer.ActorNumber, string.Join("、", playerSources.ToArray())));
                 }
             }
             if (sources.Count > 0 || ModConfig.Perk.Enabled.Value)

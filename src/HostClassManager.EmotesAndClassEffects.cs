@@ -479,7 +479,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     {
         if (scout == null) return 0;
         var near = HostApi.GetCharactersInRadius(scout.Center, radius);
-        bool hasSupport = false;
+        bool hasCompanion = false;
         foreach (var o in near)
         {
             if (o == null || o == scout || IsDead(o)) continue;
@@ -487,9 +487,9 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             // One Scout or Leader is enough for tier 2, so this returns immediately. Dead players
             // are ignored; any other living companion gives tier 1.
             if (oc == ClassType.Scout || oc == ClassType.Leader) return 2;
-            hasSupport = true;
+            hasCompanion = true;
         }
-        return hasSupport ? 1 : 0;
+        return hasCompanion ? 1 : 0;
     }
 
     private void FireScoutTierStatus(List<Character> characters, ref float timer, float interval,

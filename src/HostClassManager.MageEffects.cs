@@ -358,8 +358,8 @@ namespace RollOfTheScout
         private void DoMageBlood(Character mage)
         {
             float radius = ModConfig.Mage.BloodRadius.Value;
-            float selfInjury = ModConfig.Mage.BloodInjury.Value;
-            float selfStamina = ModConfig.Mage.BloodStamina.Value;
+            float injury = ModConfig.Mage.BloodInjury.Value;
+            float stamina = ModConfig.Mage.BloodStamina.Value;
             int count = 0;
             foreach (Character target in HostApi.GetCharactersInRadius(mage.Center, radius))
             {
@@ -367,13 +367,13 @@ namespace RollOfTheScout
                 {
                     continue; // 骷髅不受影响，也不计入
                 }
-                if (selfInjury != 0f)
+                if (injury != 0f)
                 {
-                    HostApi.ApplyStatus(target, CharacterAfflictions.STATUSTYPE.Injury, selfInjury);
+                    HostApi.ApplyStatus(target, CharacterAfflictions.STATUSTYPE.Injury, injury);
                 }
-                if (selfStamina != 0f)
+                if (stamina != 0f)
                 {
-                    HostApi.BoostExtraStamina(target, selfStamina);
+                    HostApi.BoostExtraStamina(target, stamina);
                 }
                 GrantSprint(target, "黑魔法·血祭", false, -1f);
                 count++;

@@ -371,7 +371,7 @@ namespace RollOfTheScout
             bool hasFirefighter = _ledger.HasClassInRoom(ClassType.Firefighter);
             bool hasM = _ledger.HasClassInRoom(ClassType.M);
             bool hasGunner = _ledger.HasClassInRoom(ClassType.Gunner);
-            bool hasMileSoul = _ledger.HasClassInRoom(ClassType.MilesSoul);
+            bool hasMilesSoul = _ledger.HasClassInRoom(ClassType.MilesSoul);
             bool hasAstronaut = _ledger.HasClassInRoom(ClassType.Astronaut);
 
             // 士气：领袖死亡时施罚，复活时回退。
@@ -419,7 +419,7 @@ namespace RollOfTheScout
                         // Either the previous or the current skeleton state counts, so a skeleton
                         // dying or turning into one never triggers duty.
                         if (hasFirefighter) ApplyFirefighterDuty(wasSkel || isSkel);
-                        if (hasMileSoul) ApplyMilesDeath();
+                        if (hasMilesSoul) ApplyMilesDeath();
                         if (_ledger.GetClass(ch) == ClassType.Qu) SpawnQuCookedWorm(ch);
                         CaptureOnDeath(ch, "死亡记录");
                     }

@@ -625,8 +625,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         if (character == null) return;
         if (_ledger.GetClass(character) != ClassType.Narcissist) return;
 
-        float clearDrowsy = ModConfig.Narcissist.SunscreenStatusStamina.Value;
-        if (clearDrowsy == 0f) return;
+        float stamina = ModConfig.Narcissist.SunscreenStatusStamina.Value;
+        if (stamina == 0f) return;
 
         string id = _ledger.IdOf(character);
         float cooldown = ModConfig.Narcissist.SunscreenStatusCooldown.Value;
@@ -642,8 +642,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         }
 
         // The configured SunscreenStatusStamina amount is added as extra stamina.
-        HostApi.BoostExtraStamina(character, clearDrowsy);
-        Plugin.Log.LogInfo($"[RollOfTheScout] 精致：{Nick(character)} 获得防晒状态，额外体力+{clearDrowsy * 100f:0.#}");
+        HostApi.BoostExtraStamina(character, stamina);
+        Plugin.Log.LogInfo($"[RollOfTheScout] 精致：{Nick(character)} 获得防晒状态，额外体力+{stamina * 100f:0.#}");
     }
 
     // --- 火线救援（消防员） ---
