@@ -98,7 +98,7 @@ namespace RollOfTheScout
                 {
                     continue;
                 }
-                FeedTransientItem(character, "FortifiedMilk", $"亡灵光环");
+                FeedTransientItem(character, "FortifiedMilk", "亡灵光环");
                 applied++;
             }
             // A log line is written only when at least one skeleton was fed.

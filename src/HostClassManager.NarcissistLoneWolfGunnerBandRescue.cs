@@ -149,7 +149,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             {
                 _levelGranted.Add(id);
                 _levelGrantAttempts.Remove(id);
-                Plugin.Log.LogInfo($"[RollOfTheScout] 开炮：{Nick(c)} 本层获得 {n} 个童子军大炮 {"ScoutCannonItem"}。");
+                Plugin.Log.LogInfo($"[RollOfTheScout] 开炮：{Nick(c)} 本层获得 {n} 个童子军大炮 ScoutCannonItem。");
             }
             else
             {
@@ -188,7 +188,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 if (HostApi.GiveItemToInventorySlots(c, "ScoutCannonItem", out _)) granted++;
             }
             if (granted > 0)
-                Plugin.Log.LogInfo($"[RollOfTheScout] 开炮：{Nick(c)} 定时获得 {granted} 个童子军大炮 {"ScoutCannonItem"}。");
+                Plugin.Log.LogInfo($"[RollOfTheScout] 开炮：{Nick(c)} 定时获得 {granted} 个童子军大炮 ScoutCannonItem。");
         }
     }
 
@@ -231,7 +231,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                     if (HostApi.GiveItemToInventorySlots(c, "Dynamite", out _) || HostApi.GiveItemForceHold(c, "Dynamite", out _)) given++;
                 }
                 if (given > 0)
-                    Plugin.Log.LogInfo($"[RollOfTheScout] 炸膛：{Nick(c)} 受到损伤（{before * 100f:0.#} → {now * 100f:0.#}），获得炸药 {given} 个 {"Dynamite"}。");
+                    Plugin.Log.LogInfo($"[RollOfTheScout] 炸膛：{Nick(c)} 受到损伤（{before * 100f:0.#} → {now * 100f:0.#}），获得炸药 {given} 个 Dynamite。");
             }
             _gunnerInjurySnapshot[id] = now;
         }
