@@ -39,7 +39,7 @@ namespace RollOfTheScout
                 // inside the half second never push it further out. Example: eats at 10.0 and 10.3
                 // apply once; an eat at 10.6 applies and guards until 11.1.
                 if (_langwangEatGuardUntil.TryGetValue(id, out var guardUntil) && Time.time < guardUntil) return;
-                _langwangEatGuardUntil[id] = Time.time + 0.5f;
+                _langwangEatGuardUntil[id] = Time.time + LangwangEatDedupWindow;
             }
 
             if (cls == ClassType.Langwang)

@@ -1349,7 +1349,7 @@ namespace RollOfTheScout
 
                 if (_astronautEatGuardUntil.TryGetValue(eatId, out float eatGuardUntil) && Time.time < eatGuardUntil) return;
 
-                _astronautEatGuardUntil[eatId] = Time.time + 0.5f;
+                _astronautEatGuardUntil[eatId] = Time.time + AstronautEatDedupWindow;
 
             }
 
