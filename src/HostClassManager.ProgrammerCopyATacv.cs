@@ -448,7 +448,7 @@ namespace RollOfTheScout
                     !HostApi.IsInventoryReady(p)) continue;
                 // This check and the counter below run only when the inventory is ready and the
                 // player is alive. Waiting for readiness therefore uses none of the 5 tries.
-                if (_levelGrantAttempts.TryGetValue(nick, out int tries) && tries >= 5) continue;
+                if (_levelGrantAttempts.TryGetValue(nick, out int tries) && tries >= MaxGrantAttempts) continue;
 
                 int granted = 0;
                 for (int i = 0; i < rope; i++)
@@ -687,7 +687,7 @@ namespace RollOfTheScout
                 // and a pending retry shortens it to 0.2 s.
                 if (_atacvCosmeticCheckAt.TryGetValue(nick, out var nextAt) && now < nextAt) continue;
                 if (p.data == null) continue;
-                _atacvCosmeticCheckAt[nick] = now + 5f;
+                _atacvCosmeticCheckAt[nick] = now + AtacvCosmeticCheckInterval;
 
                 // A positive result means done, a negative one means give up now, and zero means
                 // the data is not available yet, so retry.
