@@ -178,7 +178,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             // spawn.
             count -= threshold;
             // 场上存活的童军领队达到 4 名则不再生成。
-            if (CountLivingScoutmasters() < 4)
+            if (CountLivingScoutmasters() < MilesScoutmasterMaxAlive)
             {
                 SpawnMilesScoutmaster(character);
             }
@@ -597,7 +597,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             // skips characters whose view is local, so those settle as soon as FireAt passes.
             if (_milesPetrifyLastIncrease.TryGetValue(id, out float lastIncrease)
                 && Time.time - lastIncrease < MilesPetrifyQuietWindow
-                && Time.time - pending.FirstQueuedAt < 4f)
+                && Time.time - pending.FirstQueuedAt < MilesPetrifyMaxDefer)
             {
                 continue;
             }
@@ -692,7 +692,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
 
         _milesPreUsePetrify.Remove(id);
         // A stale snapshot is still removed, and counts as no baseline.
-        return Time.time - snapshot.Value <= 1.5f ? snapshot.Key : -1;
+        return Time.time - snapshot.Value <= MilesPreUsePetrifyLifetime ? snapshot.Key : -1;
     }
 
     // 喂食意图登记：给谁 + 宝石名，有效期为使用时长外加 1.5s 宽限。
@@ -1031,7 +1031,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
             tries++;
             _milesCurseFixTries[id] = tries;
             _milesCurseFixNext[id] = Time.time
-                + (tries <= 3 ? MilesCurseFastRetrySeconds : MilesCurseSlowRetrySeconds);
+                + (tries <= MilesCurseFastRetryCount ? MilesCurseFastRetrySeconds : MilesCurseSlowRetrySeconds);
             // Logs only on the first two tries and then every fourth, so a restore that keeps
             // failing does not flood the log.
             if (tries <= 2 || tries % 4 == 0)
