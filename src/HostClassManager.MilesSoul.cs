@@ -204,7 +204,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         Vector2 offset = UnityEngine.Random.insideUnitCircle;
         // insideUnitCircle can return a near-zero vector, and normalizing it would place the spawn
         // on the user.
-        if (offset.sqrMagnitude < StatusPresenceEpsilon)
+        if (offset.sqrMagnitude < 0.0001f)
         {
             offset = Vector2.right;
         }
