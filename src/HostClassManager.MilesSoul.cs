@@ -879,7 +879,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 continue;
             }
 
-            float petrify = Mathf.Clamp((float)character.data.petrifyAmount, 0f, 100f);
+            float petrify = Mathf.Clamp(character.data.petrifyAmount, 0f, 100f);
             // The first sample only seeds the snapshot; there is nothing to compare against yet.
             if (!_milesPetrifySnapshot.TryGetValue(id, out float previous))
             {
