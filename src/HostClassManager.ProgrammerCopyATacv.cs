@@ -377,9 +377,9 @@ namespace RollOfTheScout
         {
             if (p == null) return null;
             // Records are keyed by the ledger id. A player without one has no record.
-            var nick = _ledger.IdOf(p);
-            if (string.IsNullOrEmpty(nick)) return null;
-            _programmerCopies.TryGetValue(nick, out var rec);
+            var id = _ledger.IdOf(p);
+            if (string.IsNullOrEmpty(id)) return null;
+            _programmerCopies.TryGetValue(id, out var rec);
             return rec;
         }
 
@@ -443,12 +443,12 @@ namespace RollOfTheScout
             foreach (var p in characters)
             {
                 if (p == null || _ledger.GetClass(p) != ClassType.ATacv) continue;
-                string nick = _ledger.IdOf(p);
-                if (string.IsNullOrEmpty(nick) || _levelGranted.Contains(nick) || IsDead(p) ||
+                string id = _ledger.IdOf(p);
+                if (string.IsNullOrEmpty(id) || _levelGranted.Contains(id) || IsDead(p) ||
                     !HostApi.IsInventoryReady(p)) continue;
                 // This check and the counter below run only when the inventory is ready and the
                 // player is alive. Waiting for readiness therefore uses none of the 5 tries.
-                if (_levelGrantAttempts.TryGetValue(nick, out int tries) && tries >= MaxGrantAttempts) continue;
+                if (_levelGrantAttempts.TryGetValue(id, out int tries) && tries >= MaxGrantAttempts) continue;
 
                 int granted = 0;
                 for (int i = 0; i < rope; i++)
@@ -463,12 +463,12 @@ namespace RollOfTheScout
                 // set marks the player as granted for this level.
                 if (granted >= rope)
                 {
-                    _levelGranted.Add(nick);
-                    _levelGrantAttempts.Remove(nick);
+                    _levelGranted.Add(id);
+                    _levelGrantAttempts.Remove(id);
                     // Rebuilds the baseline from the inventory right after granting, and the 1 s
                     // grace follows. Without this, the granted ropes would register as a pickup
                     // and heal. Ropes spawned at the feet are not in this count.
-                    _atacvRopeCount[nick] = CountItemInInventory(p, ropePrefab);
+                    _atacvRopeCount[id] = CountItemInInventory(p, ropePrefab);
                     _atacvRopeGraceUntil = Time.time + 1f;
                     Plugin.Log.LogInfo($"[RollOfTheScout] 带妻出行：{Nick(p)} 本层获得 {rope} 条绳索。");
                 }
@@ -476,7 +476,7 @@ namespace RollOfTheScout
                 {
                     // If the key was missing, tries is 0, so the warning fires only on the first
                     // failed round.
-                    _levelGrantAttempts[nick] = tries + 1;
+                    _levelGrantAttempts[id] = tries + 1;
                     if (tries == 0)
                         Plugin.Log.LogWarning($"[RollOfTheScout] 带妻出行：{Nick(p)} 绳索发放失败，将在后续帧重试（已发 {granted}/{rope}）。");
                 }
@@ -508,17 +508,17 @@ namespace RollOfTheScout
             foreach (var p in characters)
             {
                 if (p == null) continue;
-                string nick = _ledger.IdOf(p);
-                if (string.IsNullOrEmpty(nick)) continue;
+                string id = _ledger.IdOf(p);
+                if (string.IsNullOrEmpty(id)) continue;
                 bool isDead = IsDead(p);
 
                 // Leaving the class or dying drops the baseline and hang state. Coming back then
                 // starts with a fresh baseline instead of settling a stale difference.
                 if (_ledger.GetClass(p) != ClassType.ATacv || isDead)
                 {
-                    _atacvRopeCount.Remove(nick);
-                    _atacvHangElapsed.Remove(nick);
-                    _atacvHangPunished.Remove(nick);
+                    _atacvRopeCount.Remove(id);
+                    _atacvHangElapsed.Remove(id);
+                    _atacvHangPunished.Remove(id);
                     continue;
                 }
 
@@ -528,15 +528,15 @@ namespace RollOfTheScout
                     int ropeCount = CountItemInInventory(p, ropePrefab);
                     // The first sighting only records a baseline, so ropes already held when
                     // tracking starts are never rewarded.
-                    if (!_atacvRopeCount.TryGetValue(nick, out int prev))
+                    if (!_atacvRopeCount.TryGetValue(id, out int prev))
                     {
-                        _atacvRopeCount[nick] = ropeCount;
+                        _atacvRopeCount[id] = ropeCount;
                     }
                     else if (ropeCount != prev)
                     {
                         // The count is updated even inside the grace window, so grant-time changes
                         // are absorbed into the baseline instead of being settled later.
-                        _atacvRopeCount[nick] = ropeCount;
+                        _atacvRopeCount[id] = ropeCount;
                         if (!ropeGrace)
                         {
                             int delta = ropeCount - prev;
@@ -571,14 +571,14 @@ namespace RollOfTheScout
                                             Plugin.Log.LogWarning("[RollOfTheScout] ATacv·心痛：未收到任何丢弃信号，「仅纯丢弃」自动退回旧判定（丢弃与展开使用都算）。");
                                         }
                                     }
-                                    else if (_atacvDropSignalUntil.TryGetValue(nick, out var sigUntil) && Time.time <= sigUntil)
+                                    else if (_atacvDropSignalUntil.TryGetValue(id, out var sigUntil) && Time.time <= sigUntil)
                                     {
                                         dropCounted = true;
                                     }
                                 }
                                 // The signal is consumed by whatever loss is judged next, so one
                                 // drop signal covers only one decrease.
-                                _atacvDropSignalUntil.Remove(nick);
+                                _atacvDropSignalUntil.Remove(id);
                                 if (!dropCounted)
                                 {
                                     Plugin.Log.LogInfo($"[RollOfTheScout] 心痛：{Nick(p)} 绳索 -{lossCount}，" +
@@ -602,20 +602,20 @@ namespace RollOfTheScout
                     bool climbing = p.data && p.data.isRopeClimbing;
                     if (!climbing)
                     {
-                        _atacvHangElapsed.Remove(nick);
-                        _atacvHangPunished.Remove(nick);
+                        _atacvHangElapsed.Remove(id);
+                        _atacvHangPunished.Remove(id);
                     }
                     else
                     {
                         // The time accumulates only over consecutive climbing frames. Stepping off
                         // the rope resets it above, and the injury is applied once per continuous
                         // hang.
-                        _atacvHangElapsed.TryGetValue(nick, out var elapsed);
+                        _atacvHangElapsed.TryGetValue(id, out var elapsed);
                         elapsed += dt;
-                        _atacvHangElapsed[nick] = elapsed;
-                        if (elapsed >= hangThreshold && !_atacvHangPunished.Contains(nick))
+                        _atacvHangElapsed[id] = elapsed;
+                        if (elapsed >= hangThreshold && !_atacvHangPunished.Contains(id))
                         {
-                            _atacvHangPunished.Add(nick);
+                            _atacvHangPunished.Add(id);
                             HostApi.ApplyStatus(p, CharacterAfflictions.STATUSTYPE.Injury, hangInjury);
                             ShowToast($"【自挂东南枝】{Nick(p)} 在绳索上挂了 {elapsed:0.#} 秒");
                             Plugin.Log.LogInfo($"[RollOfTheScout] 自挂东南枝：{Nick(p)} 在绳索上连续 {elapsed:0.#} 秒，损伤+{hangInjury * 100f:0.#}");
@@ -658,13 +658,13 @@ namespace RollOfTheScout
             if (owner == null) owner = items.GetComponentInChildren<Character>();
             if (owner == null) return;
             if (_ledger.GetClass(owner) != ClassType.ATacv) return;
-            string nick = _ledger.IdOf(owner);
-            if (string.IsNullOrEmpty(nick)) return;
+            string id = _ledger.IdOf(owner);
+            if (string.IsNullOrEmpty(id)) return;
             // Once set, this switches DropOnly from the fallback to signal-based judgment. Nothing
             // here clears it.
             _atacvDropSignalSeen = true;
             // A loss seen up to 1 s after the signal counts as a drop.
-            _atacvDropSignalUntil[nick] = Time.time + 1f;
+            _atacvDropSignalUntil[id] = Time.time + 1f;
         }
 
         // ═══════════════════════════════════════════════════
@@ -681,44 +681,44 @@ namespace RollOfTheScout
             foreach (var p in characters)
             {
                 if (p == null || _ledger.GetClass(p) != ClassType.ATacv) continue;
-                string nick = _ledger.IdOf(p);
-                if (string.IsNullOrEmpty(nick) || _atacvCosmeticFailed.Contains(nick)) continue;
+                string id = _ledger.IdOf(p);
+                if (string.IsNullOrEmpty(id) || _atacvCosmeticFailed.Contains(id)) continue;
                 // Checks are throttled per player. The 5 s delay is written before the attempt,
                 // and a pending retry shortens it to 0.2 s.
-                if (_atacvCosmeticCheckAt.TryGetValue(nick, out var nextAt) && now < nextAt) continue;
+                if (_atacvCosmeticCheckAt.TryGetValue(id, out var nextAt) && now < nextAt) continue;
                 if (p.data == null) continue;
-                _atacvCosmeticCheckAt[nick] = now + AtacvCosmeticCheckInterval;
+                _atacvCosmeticCheckAt[id] = now + AtacvCosmeticCheckInterval;
 
                 // A positive result means done, a negative one means give up now, and zero means
                 // the data is not available yet, so retry.
-                int result = ApplyATacvCosmetics(p, nick);
+                int result = ApplyATacvCosmetics(p, id);
                 if (result > 0)
                 {
-                    _atacvCosmeticDone.Add(nick);
-                    _atacvCosmeticAttempts.Remove(nick);
+                    _atacvCosmeticDone.Add(id);
+                    _atacvCosmeticAttempts.Remove(id);
                 }
                 else if (result < 0)
                 {
-                    _atacvCosmeticFailed.Add(nick);
-                    _atacvCosmeticAttempts.Remove(nick);
+                    _atacvCosmeticFailed.Add(id);
+                    _atacvCosmeticAttempts.Remove(id);
                 }
                 else
                 {
-                    _atacvCosmeticAttempts.TryGetValue(nick, out int tries);
+                    _atacvCosmeticAttempts.TryGetValue(id, out int tries);
                     tries++;
                     // After AtacvCosmeticMaxAttempts zero results the player goes into the failed
                     // set and is skipped from then on.
                     if (tries >= AtacvCosmeticMaxAttempts)
                     {
-                        _atacvCosmeticFailed.Add(nick);
-                        _atacvCosmeticAttempts.Remove(nick);
+                        _atacvCosmeticFailed.Add(id);
+                        _atacvCosmeticAttempts.Remove(id);
                         Plugin.Log.LogWarning($"[RollOfTheScout] 啥子装出行：{Nick(p)} 的外观数据一直取不到" +
                                               $"（尝试 {tries} 次），已放弃。该效果只在本机可见。");
                     }
                     else
                     {
-                        _atacvCosmeticAttempts[nick] = tries;
-                        _atacvCosmeticCheckAt[nick] = now + 0.2f;
+                        _atacvCosmeticAttempts[id] = tries;
+                        _atacvCosmeticCheckAt[id] = now + 0.2f;
                     }
                 }
             }
