@@ -300,15 +300,15 @@ namespace RollOfTheScout
                 }
                 case ClassType.Langwang:
                 {
-                    var greens = new List<WeightedItem>
+                    var berryPool = new List<WeightedItem>
                     {
                         new WeightedItem(ModConfig.Langwang.GreenBerryItem.Value, ModConfig.Langwang.GreenBerryWeight.Value),
                         new WeightedItem(ModConfig.Langwang.PurpleBerryItem.Value, ModConfig.Langwang.PurpleBerryWeight.Value),
                     };
                     // Blank prefab names are dropped before picking, so an unset berry cannot be
                     // chosen. An empty pick gives nothing.
-                    greens.RemoveAll(w => string.IsNullOrWhiteSpace(w.PrefabName));
-                    var pick = WeightedPicker.Pick(greens);
+                    berryPool.RemoveAll(w => string.IsNullOrWhiteSpace(w.PrefabName));
+                    var pick = WeightedPicker.Pick(berryPool);
                     if (!string.IsNullOrEmpty(pick))
                         GiveProgrammerCopyItem(p, pick, "开挂·精品大果");
                     break;
