@@ -69,11 +69,11 @@ namespace RollOfTheScout
             // Max(0) plus the <= 0 check below keeps the modulo from ever dividing by zero. With a
             // trigger count of 3, a worm is granted on the 3rd, 6th and 9th decomposition, and so
             // on.
-            int maxCount = Mathf.Max(0, ModConfig.Qu.ManyQuTriggerCount.Value);
+            int triggerCount = Mathf.Max(0, ModConfig.Qu.ManyQuTriggerCount.Value);
 
-            if (!ModConfig.Qu.ManyQuEnabled.Value || maxCount <= 0) return;
+            if (!ModConfig.Qu.ManyQuEnabled.Value || triggerCount <= 0) return;
 
-            if (count % maxCount != 0) return;
+            if (count % triggerCount != 0) return;
 
             GrantQuWorm(qu, $"好多区（第 {count} 次分解）");
 
