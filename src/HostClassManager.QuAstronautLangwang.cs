@@ -149,16 +149,16 @@ namespace RollOfTheScout
 
             // 招毒：食用者是区 → 叠加「诅咒」
 
-            float poison = ModConfig.Qu.ToxinCurse.Value;
+            float toxinCurse = ModConfig.Qu.ToxinCurse.Value;
 
             // A Qu eating a worm fed by another Qu gets both the curse here and the spores below.
-            if (ModConfig.Qu.ToxinEnabled.Value && poison > 0f && _ledger.GetClass(consumer) == ClassType.Qu)
+            if (ModConfig.Qu.ToxinEnabled.Value && toxinCurse > 0f && _ledger.GetClass(consumer) == ClassType.Qu)
 
             {
 
-                HostApi.ApplyStatus(consumer, CharacterAfflictions.STATUSTYPE.Curse, poison);
+                HostApi.ApplyStatus(consumer, CharacterAfflictions.STATUSTYPE.Curse, toxinCurse);
 
-                Plugin.Log.LogInfo($"[RollOfTheScout] 区毒不食子：{Nick(consumer)} 食用了早起虫儿，诅咒+{poison * 100f:0.#}");
+                Plugin.Log.LogInfo($"[RollOfTheScout] 区毒不食子：{Nick(consumer)} 食用了早起虫儿，诅咒+{toxinCurse * 100f:0.#}");
 
             }
 
