@@ -6,7 +6,7 @@ using HarmonyLib;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using SysReflection = System.Reflection;
+using System.Reflection;
 
 namespace RollOfTheScout
 {
@@ -735,7 +735,7 @@ namespace RollOfTheScout
             _ccDataApiResolved = true;
 
             foreach (var m in typeof(CharacterCustomization).GetMethods(
-                         SysReflection.BindingFlags.Static | SysReflection.BindingFlags.Public | SysReflection.BindingFlags.NonPublic))
+                         BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 // Methods are matched by name and parameter count only. If several overloads
                 // match, the last one found wins.
