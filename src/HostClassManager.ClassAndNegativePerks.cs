@@ -15,9 +15,7 @@ namespace RollOfTheScout
         private sealed partial class PerkWarmShoulder : Perk { }
 
         /// <summary>
-        /// Status amounts use a 0–1 scale that displays ×100, so -0.30f shows as −30. The interval
-        /// and radius both reuse shared constants, so editing those constants elsewhere also
-        /// changes this perk's timing and range.
+        /// Status amounts use a 0–1 scale that displays ×100, so -0.30f shows as −30.
         /// </summary>
         private sealed class PerkSoothing : Perk
         {
@@ -27,10 +25,10 @@ namespace RollOfTheScout
             public override string DescEn { get { return "Every 60 s, all players within 20 m get −30 drowsiness."; } }
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 // The radius query has no self-exclusion, so the owner is also eased when the
                 // query returns them.
-                foreach (Character b in HostApi.GetCharactersInRadius(character.Center, MilesCurseSlowRetrySeconds))
+                foreach (Character b in HostApi.GetCharactersInRadius(character.Center, 20f))
                 {
                     if (b == null || IsDead(b)) continue;
                     HostApi.ApplyStatus(b, CharacterAfflictions.STATUSTYPE.Drowsy, -0.30f);
@@ -70,9 +68,7 @@ namespace RollOfTheScout
                 foreach (Character b in HostApi.GetCharactersInRadius(character.Center, 15f))
                 {
                     if (b == null || b == character || IsDead(b)) continue;
-                    // StatusIncrement is shared with several other perks, so changing it alters
-                    // all of them at once.
-                    HostApi.BoostExtraStamina(b, StatusIncrement);
+                    HostApi.BoostExtraStamina(b, 0.025f);
                 }
             }
         }
@@ -85,9 +81,7 @@ namespace RollOfTheScout
             public override string DescEn { get { return "Every 20 s, all players within 10 m get +50 extra stamina."; } }
             public override void Tick(Character character, string key, float dt)
             {
-                // The interval reuses the shared constant that Soothing uses for its radius, so
-                // changing either one changes both perks.
-                if (!Due(key, dt, MilesCurseSlowRetrySeconds)) return;
+                if (!Due(key, dt, 20f)) return;
                 foreach (Character b in HostApi.GetCharactersInRadius(character.Center, 10f))
                 {
                     if (b == null || IsDead(b)) continue;
@@ -259,9 +253,7 @@ namespace RollOfTheScout
                     if (b.data != null && b.data.dead) continue;
                     HostApi.ApplyStatus(b, CharacterAfflictions.STATUSTYPE.Curse, 0.10f);
                     HostApi.ApplyStatus(b, CharacterAfflictions.STATUSTYPE.Petrify, 0.10f);
-                    // The stamina amount reuses a shared constant that is not named for this
-                    // purpose, so editing it also changes this bonus.
-                    HostApi.BoostExtraStamina(b, MilesUseDedupWindow);
+                    HostApi.BoostExtraStamina(b, 0.3f);
                 }
                 Plugin.Log.LogInfo("[RollOfTheScout] 士气：" + Nick(owner) + " 死亡，为人鼓舞。");
             }
@@ -304,8 +296,7 @@ namespace RollOfTheScout
             public override string DescEn { get { return "One magic scroll every 60 s (empty inventory slot first)."; } }
             public override void Tick(Character character, string key, float dt)
             {
-                // This uses the same shared interval constant as Soothing and Night Blindness.
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 Give(character, "GuidebookPageScroll Variant");
             }
         }
@@ -367,7 +358,7 @@ namespace RollOfTheScout
                 foreach (Character b in HostApi.GetCharactersInRadius(dancer.Center, 10f))
                 {
                     if (b == null || IsDead(b)) continue;
-                    HostApi.BoostExtraStamina(b, StatusIncrement);
+                    HostApi.BoostExtraStamina(b, 0.025f);
                 }
             }
         }
@@ -437,7 +428,7 @@ namespace RollOfTheScout
                 // The injury check comes before Due, so dt only reaches this perk's timer while
                 // injury is at or above the threshold. Time spent below it adds nothing toward the
                 // next curse.
-                if (HostApi.GetStatus(character, CharacterAfflictions.STATUSTYPE.Injury) < MilesPetrifyQuietWindow) return;
+                if (HostApi.GetStatus(character, CharacterAfflictions.STATUSTYPE.Injury) < 0.75f) return;
                 if (!Due(key, dt, 10f)) return;
                 // 0.05f is +5 curse.
                 HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Curse, 0.05f);
@@ -613,7 +604,7 @@ namespace RollOfTheScout
                 // A rise blinds at once; the time it may blind again is kept under key+"|cd", so a
                 // burst of rises blinds the player at most once per interval.
                 if (Time.time < State(key + "|cd", float.MinValue)) return;
-                SetState(key + "|cd", Time.time + MilesCurseSlowRetrySeconds);
+                SetState(key + "|cd", Time.time + 20f);
                 Instance.PerkBlind(character, "词条·眼球脆弱");
             }
         }
@@ -633,7 +624,7 @@ namespace RollOfTheScout
                 // During the day Due is not called, so daylight time does not count toward the
                 // night interval.
                 if (PerkIsDay()) return;
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 Instance.PerkBlind(character, "词条·夜盲症");
             }
         }

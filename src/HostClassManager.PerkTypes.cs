@@ -221,7 +221,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyEndTimeout)) return;
+                if (!Due(key, dt, 120f)) return;
                 Instance.GrantInfiniteStamina(character, "词条·无限体力");
             }
         }
@@ -259,7 +259,7 @@ namespace RollOfTheScout
                 // time builds up across nights, and the first sprint of a night can come sooner
                 // than a full interval.
                 if (PerkIsDay()) return;
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 Instance.GrantSprint(character, "词条·夜间加速", false, -1f);
             }
         }
@@ -278,7 +278,7 @@ namespace RollOfTheScout
                 // checks has no effect.
                 if (!Due(key, dt, 15f)) return;
                 if (IsActuallySpeaking(character)) return;
-                HostApi.BoostExtraStamina(character, DownedPollInterval);   // +15 额外体力
+                HostApi.BoostExtraStamina(character, 0.15f);   // +15 额外体力
             }
         }
 
@@ -395,7 +395,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, MilesCurseSlowRetrySeconds)) return;   // 20 秒
+                if (!Due(key, dt, 20f)) return;   // 20 秒
                 HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Hunger, StatusIncrement);
             }
         }
@@ -427,11 +427,11 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 // The backflip is forced before drowsiness is added, so both land on the same
                 // tick.
                 Instance.ForceBackflip(character, "词条·翻跟头的人");
-                HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Drowsy, MoraleRevertRecheckDelay);
+                HostApi.ApplyStatus(character, CharacterAfflictions.STATUSTYPE.Drowsy, 0.6f);
             }
         }
 
@@ -556,7 +556,7 @@ namespace RollOfTheScout
                     // whole bundle.
                     if (other != null && !IsDead(other))
                     {
-                        HostApi.BoostExtraStamina(other, MilesZeroPetrifySendInterval);  // +25 额外体力
+                        HostApi.BoostExtraStamina(other, 0.25f);  // +25 额外体力
                         HostApi.ApplyStatus(other, CharacterAfflictions.STATUSTYPE.Injury, -0.05f);
                         HostApi.ApplyStatus(other, CharacterAfflictions.STATUSTYPE.Hunger, -0.1f);
                     }
@@ -576,7 +576,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, MilesCurseSlowRetrySeconds)) return;   // 20 秒
+                if (!Due(key, dt, 20f)) return;   // 20 秒
                 foreach (var other in HostApi.GetCharactersInRadius(character.Center, 10f))
                 {
                     // Amounts use 1 = 100, so 0.05 is the +5 extra stamina in the description.
@@ -596,13 +596,13 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, MilesCurseSlowRetrySeconds)) return;   // 20 秒
+                if (!Due(key, dt, 20f)) return;   // 20 秒
                 var nearby = PerkNearbyOthers(character, 15f);
                 // The cap is 4, so 6 players nearby still give 4 stacks. No players give 0 stacks
                 // and nothing is applied, but the 20 s cycle is still used up.
                 var stacks = Mathf.Min(4, nearby);
                 if (stacks <= 0) return;
-                HostApi.BoostExtraStamina(character, StatusIncrement * stacks);  // 每层 +2.5 额外体力
+                HostApi.BoostExtraStamina(character, 0.025f * stacks);  // 每层 +2.5 额外体力
             }
         }
 
@@ -670,7 +670,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 ItemSlot _;
                 // A full inventory falls back to spawning the egg at the feet, so a cycle is never
                 // skipped.
@@ -689,7 +689,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;
+                if (!Due(key, dt, 60f)) return;
                 ItemSlot _;
                 // The item is spawned at the feet when no slot takes it.
                 if (!HostApi.GiveItemToInventorySlots(character, "Berrynana Pink", out _))
@@ -711,7 +711,7 @@ namespace RollOfTheScout
 
             public override void Tick(Character character, string key, float dt)
             {
-                if (!Due(key, dt, DrowsyAppearTimeout)) return;  // 60 秒
+                if (!Due(key, dt, 60f)) return;  // 60 秒
                 // An amount of 1 equals +100 extra stamina.
                 HostApi.BoostExtraStamina(character, 1f);        // +100 额外体力
             }
