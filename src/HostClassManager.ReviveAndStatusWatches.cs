@@ -156,7 +156,7 @@ namespace RollOfTheScout
             _petrifyRestores[id] = new PetrifyRestore
             {
                 Target = finalPetrify,
-                NextCheck = Time.time + 1.5f,
+                NextCheck = Time.time + PetrifyRecheckDelay,
                 Deadline = Time.time + PetrifyRestoreTimeout
             };
 
@@ -211,7 +211,7 @@ namespace RollOfTheScout
             if (Time.time < rec.NextCheck) return;
             HostApi.SetPetrify(character, rec.Target);
             rec.Applied++;
-            rec.NextCheck = Time.time + 1.5f;
+            rec.NextCheck = Time.time + PetrifyRecheckDelay;
             // Logging only on the first write keeps repeated re-applications out of the log.
             if (rec.Applied == 1)
                 Plugin.Log.LogInfo($"[RollOfTheScout] {rec.Reason}：{Nick(character)} 石化 {cur} → 设为 {rec.Target}。");
@@ -274,7 +274,7 @@ namespace RollOfTheScout
                     // Elapsed restarts when the effect is first seen. The 10 s limit counts from
                     // registration, and the 180 s limit counts from the effect's start.
                     if (has) { w.Seen = true; w.Elapsed = 0f; }
-                    else if (w.Elapsed >= 10f)
+                    else if (w.Elapsed >= SprintApplyTimeout)
                     {
                         Plugin.Log.LogWarning($"[RollOfTheScout] {w.Reason}：未观察到 {Nick(ch)} 的{effectLabel}生效，跳过困倦清除。");
                         (done ??= new List<string>()).Add(kv.Key);
@@ -289,9 +289,9 @@ namespace RollOfTheScout
                                         $"已清除困倦 {clearAmount * 100f:0.#} 点。");
                     (done ??= new List<string>()).Add(kv.Key);
                 }
-                else if (w.Elapsed >= 180f)
+                else if (w.Elapsed >= SprintEndTimeout)
                 {
-                    Plugin.Log.LogWarning($"[RollOfTheScout] {w.Reason}：{Nick(ch)} 的{effectLabel}监听超时（{180f:0} 秒），放弃困倦清除。");
+                    Plugin.Log.LogWarning($"[RollOfTheScout] {w.Reason}：{Nick(ch)} 的{effectLabel}监听超时（{SprintEndTimeout:0} 秒），放弃困倦清除。");
                     (done ??= new List<string>()).Add(kv.Key);
                 }
             }
@@ -316,7 +316,6 @@ namespace RollOfTheScout
             float dt = Time.deltaTime;
             // Phases A and B time out on Elapsed, which restarts on entering B, so B's Elapsed is
             // the measured effect duration. Phases C and D use PhaseElapsed.
-            float standardPhaseTimeout = 10f;
             float clearAmount = ModConfig.StandardBearer.StaminaDrowsyClearAmount.Value;
             List<string> done = null;
             foreach (KeyValuePair<string, StaminaDrowsyWatch> kv in _staminaDrowsyWatches)
@@ -339,7 +338,7 @@ namespace RollOfTheScout
                             w.Elapsed = 0f;
                             w.PhaseElapsed = 0f;
                         }
-                        else if (w.Elapsed >= standardPhaseTimeout)
+                        else if (w.Elapsed >= StaminaApplyTimeout)
                         {
                             Plugin.Log.LogWarning($"[RollOfTheScout] {reason}：未观察到 {Nick(ch)} 的无限体力生效，跳过困倦清除。");
                             finished = true;
@@ -352,9 +351,9 @@ namespace RollOfTheScout
                             w.PhaseElapsed = 0f;
                             Plugin.Log.LogInfo($"[RollOfTheScout] {reason}：{Nick(ch)} 无限体力结束（实测持续约 {w.Elapsed:0.#} 秒），开始等待其后续困倦叠加结束。");
                         }
-                        else if (w.Elapsed >= 180f)
+                        else if (w.Elapsed >= StaminaEndTimeout)
                         {
-                            Plugin.Log.LogWarning($"[RollOfTheScout] {reason}：{Nick(ch)} 的无限体力监听超时（{180f:0} 秒），放弃困倦清除。");
+                            Plugin.Log.LogWarning($"[RollOfTheScout] {reason}：{Nick(ch)} 的无限体力监听超时（{StaminaEndTimeout:0} 秒），放弃困倦清除。");
                             finished = true;
                         }
                         break;
