@@ -80,7 +80,7 @@ namespace RollOfTheScout
                 foreach (var obj in all)
                 {
                     var item = obj as Item;
-                    if (item == null || item == null) continue;
+                    if (item == null) continue;
                     // The first item carrying Action_RandomMushroomEffect wins. Its GameObject
                     // name is the prefab name used for feeding.
                     if (item.GetComponent<Action_RandomMushroomEffect>() != null)
@@ -307,8 +307,8 @@ namespace RollOfTheScout
 
         internal void TryPerkPickup(Character character, ref ushort itemID)
         {
-            // The cast to UnityEngine.Object makes a destroyed character count as null as well.
-            if (!ModConfig.Perk.Enabled.Value || (UnityEngine.Object)character == (UnityEngine.Object)null) return;
+            // Unity's equality makes a destroyed character count as null as well.
+            if (!ModConfig.Perk.Enabled.Value || character == null) return;
             var perks = PerksOf(character);
             if (perks == null) return;
 
@@ -335,7 +335,7 @@ namespace RollOfTheScout
         /// <summary>词条「法老的诅咒」开箱侧：开箱时 +0.025 诅咒。</summary>
         internal void TryPerkLuggageOpened(Character character)
         {
-            if (!ModConfig.Perk.Enabled.Value || (UnityEngine.Object)character == (UnityEngine.Object)null) return;
+            if (!ModConfig.Perk.Enabled.Value || character == null) return;
             var perks = PerksOf(character);
             if (perks == null) return;
 
@@ -398,7 +398,7 @@ namespace RollOfTheScout
         {
             // Comparing through UnityEngine.Object uses Unity's equality, so destroyed objects
             // also count as null. This method only decides and logs; it does not touch the item.
-            if (!ModConfig.Perk.Enabled.Value || (UnityEngine.Object)item == (UnityEngine.Object)null || (UnityEngine.Object)picker == (UnityEngine.Object)null) return false;
+            if (!ModConfig.Perk.Enabled.Value || item == null || picker == null) return false;
             if (!HasPerk(picker, "fastingMinus")) return false;
             string name = PerkItemNameOf(item);
             if (!PerkIsFoodName(name)) return false;
