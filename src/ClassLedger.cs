@@ -56,8 +56,8 @@ namespace RollOfTheScout
 
             // Move the count from the old class to the new one. The clamp keeps a count from
             // dropping below zero.
-            if (_byId.TryGetValue(id, out var oldq) && oldq != ClassType.None)
-                _countByType[oldq] = Mathf.Max(0, (_countByType.TryGetValue(oldq, out var c) ? c : 0) - 1);
+            if (_byId.TryGetValue(id, out var previous) && previous != ClassType.None)
+                _countByType[previous] = Mathf.Max(0, (_countByType.TryGetValue(previous, out var c) ? c : 0) - 1);
 
             _byId[id] = type;
 

@@ -95,8 +95,7 @@ namespace RollOfTheScout
             {
                 return list;
             }
-            string[] array = raw.Split(',');
-            foreach (string part in array)
+            foreach (string part in raw.Split(','))
             {
                 string trimmed = part.Trim();
                 if (trimmed.Length > 0)
