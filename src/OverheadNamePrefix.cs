@@ -149,7 +149,7 @@ namespace RollOfTheScout
             catch
             {
                 st.ColorHex = OverheadNameState.FallbackColor;
-                st.ColorRetryAt = Time.time + 0.5f;
+                st.ColorRetryAt = Time.time + ColorRetrySeconds;
             }
         }
 
