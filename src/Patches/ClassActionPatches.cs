@@ -195,10 +195,10 @@ namespace RollOfTheScout.Patches
                 // Both IDs are PhotonView IDs. If either character is not found, for example after
                 // leaving, nothing is reported.
                 Character giver  = FindCharacterByViewId(giverID);
-                Character reciver = FindCharacterByViewId(recieverID);
-                if (giver == null || reciver == null) return;
+                Character receiver = FindCharacterByViewId(recieverID);
+                if (giver == null || receiver == null) return;
 
-                HostClassManager.Instance.OnMilesFeedStarted(giver, reciver, prefab.gameObject.name, totalUsingTime);
+                HostClassManager.Instance.OnMilesFeedStarted(giver, receiver, prefab.gameObject.name, totalUsingTime);
             }
             catch (Exception ex) { Plugin.Log.LogError($"[RollOfTheScout] 喂食开始·异常：{ex.Message}"); }
         }
