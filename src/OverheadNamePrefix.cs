@@ -103,18 +103,18 @@ namespace RollOfTheScout
                 st.DesiredText = ((className == null || string.IsNullOrEmpty(original)) ? original : ("<color=#" + st.ColorHex + ">【" + className + "】</color>" + original));
             }
             TextMeshProUGUI text = pn.text;
-            if (!(text == null))
+            if (text != null)
             {
                 // Rich text must be on, otherwise the colour tags would be shown literally.
-                if (!((TMP_Text)text).richText)
+                if (!text.richText)
                 {
-                    ((TMP_Text)text).richText = true;
+                    text.richText = true;
                 }
                 // The text is assigned only when it differs, so TMP is not given the same text on
                 // every call.
-                if (st.DesiredText != null && ((TMP_Text)text).text != st.DesiredText)
+                if (st.DesiredText != null && text.text != st.DesiredText)
                 {
-                    ((TMP_Text)text).text = st.DesiredText;
+                    text.text = st.DesiredText;
                 }
             }
         }
@@ -155,11 +155,11 @@ namespace RollOfTheScout
 
         private static int ViewIdOf(Character ch)
         {
-            if (!(((MonoBehaviourPun)ch).photonView != null))
+            if (ch.photonView == null)
             {
                 return 0;
             }
-            return ((MonoBehaviourPun)ch).photonView.ViewID;
+            return ch.photonView.ViewID;
         }
     }
 }
