@@ -18,16 +18,16 @@ namespace PeakNativeUi
         /// </summary>
         public static TMP_FontAsset Resolve()
         {
-            // Casting to UnityEngine.Object uses Unity's equality, so a destroyed asset counts as
-            // null and is searched for again.
-            if ((UnityEngine.Object)_resolved != (UnityEngine.Object)null)
+            // Unity's equality makes a destroyed asset count as null, so it is searched for
+            // again.
+            if (_resolved != null)
                 return _resolved;
 
             try
             {
                 var swapper = FontFallbackSwapper.instance;
-                if ((UnityEngine.Object)swapper != (UnityEngine.Object)null &&
-                    (UnityEngine.Object)swapper.mainBaseFont != (UnityEngine.Object)null &&
+                if (swapper != null &&
+                    swapper.mainBaseFont != null &&
                     HasCjk(swapper.mainBaseFont))
                     return _resolved = swapper.mainBaseFont;
             }
@@ -40,9 +40,9 @@ namespace PeakNativeUi
                 var names = Resources.FindObjectsOfTypeAll<PlayerName>();
                 foreach (var p in names)
                 {
-                    if ((UnityEngine.Object)p == (UnityEngine.Object)null || (UnityEngine.Object)p.text == (UnityEngine.Object)null) continue;
+                    if (p == null || p.text == null) continue;
                     var f = p.text.font;
-                    if ((UnityEngine.Object)f != (UnityEngine.Object)null && HasCjk(f))
+                    if (f != null && HasCjk(f))
                         return _resolved = f;
                 }
             }
@@ -54,29 +54,29 @@ namespace PeakNativeUi
                 var all = Resources.FindObjectsOfTypeAll<TMP_FontAsset>();
                 foreach (var f in all)
                 {
-                    if ((UnityEngine.Object)f == (UnityEngine.Object)null) continue;
+                    if (f == null) continue;
                     // Only the first asset whose name contains the text counts. It is taken later
                     // only if it also has the probe glyph.
-                    if ((UnityEngine.Object)daruma == (UnityEngine.Object)null && f.name != null &&
+                    if (daruma == null && f.name != null &&
                         f.name.IndexOf("Daruma", StringComparison.OrdinalIgnoreCase) >= 0)
                         daruma = f;
-                    if ((UnityEngine.Object)anyCjk == (UnityEngine.Object)null && HasCjk(f))
+                    if (anyCjk == null && HasCjk(f))
                         anyCjk = f;
                     // Stop once both candidates are known; later assets cannot change the result.
-                    if ((UnityEngine.Object)daruma != (UnityEngine.Object)null && (UnityEngine.Object)anyCjk != (UnityEngine.Object)null) break;
+                    if (daruma != null && anyCjk != null) break;
                 }
             }
             catch { /* ignore */ }
 
-            if ((UnityEngine.Object)daruma != (UnityEngine.Object)null && HasCjk(daruma))
+            if (daruma != null && HasCjk(daruma))
                 return _resolved = daruma;
-            if ((UnityEngine.Object)anyCjk != (UnityEngine.Object)null)
+            if (anyCjk != null)
                 return _resolved = anyCjk;
 
             try
             {
                 var d = TMP_Settings.defaultFontAsset;
-                if ((UnityEngine.Object)d != (UnityEngine.Object)null && HasCjk(d)) return _resolved = d;
+                if (d != null && HasCjk(d)) return _resolved = d;
             }
             catch { /* ignore */ }
             return null;
@@ -86,7 +86,7 @@ namespace PeakNativeUi
         {
             // Searches the fallback tables too, but never adds the glyph, so the probe leaves the
             // font unchanged.
-            try { return (UnityEngine.Object)font != (UnityEngine.Object)null && font.HasCharacter('职', true, false); }
+            try { return font != null && font.HasCharacter('职', true, false); }
             catch { return false; }
         }
     }

@@ -23,7 +23,7 @@ namespace PeakNativeUi
             {
                 // The root can be destroyed outside this class; dropping the flag lets Ensure
                 // rebuild it.
-                if (_ready && (UnityEngine.Object)_root == (UnityEngine.Object)null) _ready = false;
+                if (_ready && _root == null) _ready = false;
                 return _ready;
             }
         }
@@ -38,7 +38,7 @@ namespace PeakNativeUi
             try
             {
                 var font = NativeFont.Resolve();
-                if ((UnityEngine.Object)font == (UnityEngine.Object)null) return false;
+                if (font == null) return false;
                 Build(font);
                 _ready = true;
                 return true;
@@ -137,10 +137,10 @@ namespace PeakNativeUi
         private static void PositionIntro()
         {
             var b = _intro;
-            if (b == null || (UnityEngine.Object)b.Root == (UnityEngine.Object)null) return;
+            if (b == null || b.Root == null) return;
             if (!b.Root.gameObject.activeSelf) return;
             float panelH = 0f;
-            if (_panel != null && (UnityEngine.Object)_panel.Root != (UnityEngine.Object)null && _panel.Root.gameObject.activeSelf)
+            if (_panel != null && _panel.Root != null && _panel.Root.gameObject.activeSelf)
                 panelH = _panel.Root.sizeDelta.y;
             // 12 is the top margin and 8 the gap below the panel. A 300-high panel puts the
             // intro's top at y = -320.
@@ -149,7 +149,7 @@ namespace PeakNativeUi
 
         public static void Dispose()
         {
-            try { if ((UnityEngine.Object)_root != (UnityEngine.Object)null) UnityEngine.Object.Destroy(_root); } catch { /* ignore */ }
+            try { if (_root != null) UnityEngine.Object.Destroy(_root); } catch { /* ignore */ }
             _root = null;
             _toast = _panel = _intro = null;
             _ready = false;
@@ -163,7 +163,7 @@ namespace PeakNativeUi
         /// </summary>
         private static void EnsureCjkFallback(TMP_FontAsset font)
         {
-            if ((UnityEngine.Object)font == (UnityEngine.Object)null) return;
+            if (font == null) return;
             try
             {
                 if (font.fallbackFontAssetTable == null)
@@ -172,7 +172,7 @@ namespace PeakNativeUi
                 // The game's font asset outlives this overlay. The name check keeps repeated
                 // builds from stacking copies of the fallback.
                 foreach (var f in font.fallbackFontAssetTable)
-                    if ((UnityEngine.Object)f != (UnityEngine.Object)null && f.name == "RollOfTheScout.CJK")
+                    if (f != null && f.name == "RollOfTheScout.CJK")
                         return;
 
                 string file = @"C:\Windows\Fonts\simhei.ttf";
@@ -184,7 +184,7 @@ namespace PeakNativeUi
                 var method = typeof(TMP_FontAsset).GetMethod("CreateFontAsset", new Type[] { typeof(string) });
                 if (method == null) return;
                 var fallback = method.Invoke(null, new object[] { file }) as TMP_FontAsset;
-                if ((UnityEngine.Object)fallback == (UnityEngine.Object)null) return;
+                if (fallback == null) return;
                 fallback.name = "RollOfTheScout.CJK";
                 // This changes the shared asset, so game text using this font also gets the
                 // fallback.
@@ -254,7 +254,7 @@ namespace PeakNativeUi
 
             var tmp = textGo.AddComponent<TextMeshProUGUI>();
             tmp.font = font;
-            if ((UnityEngine.Object)font.material != (UnityEngine.Object)null)
+            if (font.material != null)
                 tmp.fontSharedMaterial = font.material;
             tmp.raycastTarget = false;
             tmp.alignment = TextAlignmentOptions.TopLeft;
@@ -278,7 +278,7 @@ namespace PeakNativeUi
         // 不碰 ForceMeshUpdate / preferredHeight（不会每帧做一次文本排版）。
         private static void SetBlock(Block b, string content, bool bold)
         {
-            if (b == null || (UnityEngine.Object)b.Root == (UnityEngine.Object)null) return;
+            if (b == null || b.Root == null) return;
             if (string.IsNullOrEmpty(content))
             {
                 if (b.Root.gameObject.activeSelf) b.Root.gameObject.SetActive(false);
