@@ -15,8 +15,8 @@ namespace RollOfTheScout
     /// </summary>
     public static class ClassDisplayNet
     {
-        private const byte EventCode = 197;
-        private const string ModId = "com.zenredor.RollOfTheScout";
+        internal const byte EventCode = 197;
+        internal const string ModId = "com.zenredor.RollOfTheScout";
 
         public static void BroadcastClassSnapshot(List<KeyValuePair<int, int>> snapshot)
         {
@@ -54,7 +54,7 @@ namespace RollOfTheScout
         }
 
         /// <summary>代号/actor → 文本（种类 3~6 共用）；格式不对时一对也不返回。</summary>
-        public static IEnumerable<KeyValuePair<int, string>> ParseClassNames(string data)
+        public static IEnumerable<KeyValuePair<int, string>> ParseTexts(string data)
         {
             List<KeyValuePair<int, string>> result = new List<KeyValuePair<int, string>>();
             try

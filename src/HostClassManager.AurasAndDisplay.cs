@@ -568,7 +568,7 @@ namespace RollOfTheScout
         {
             // Only event code 197 is handled. Events with any other code, and a host receiving its
             // own broadcasts back, go no further.
-            if (photonEvent == null || photonEvent.Code != 197)
+            if (photonEvent == null || photonEvent.Code != ClassDisplayNet.EventCode)
             {
                 return;
             }
@@ -594,7 +594,7 @@ namespace RollOfTheScout
                     return;
                 }
                 string modId = content[0] as string;
-                if (modId == null || modId != "com.zenredor.RollOfTheScout")
+                if (modId == null || modId != ClassDisplayNet.ModId)
                 {
                     return;
                 }
@@ -629,7 +629,7 @@ namespace RollOfTheScout
                 {
                     // Kind 3 merges into the name table rather than replacing it, so names for
                     // codes absent from this broadcast stay available.
-                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseClassNames(data))
+                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseTexts(data))
                     {
                         _remoteClassNames[entry.Key] = entry.Value;
                     }
@@ -641,7 +641,7 @@ namespace RollOfTheScout
                     // Kinds 4 and 5 share one parser. Kind 4 fills keywords and kind 5 fills
                     // intros, and both merge like kind 3.
                     Dictionary<int, string> table = kind == 4 ? _remoteClassKeywords : _remoteClassIntro;
-                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseClassNames(data))
+                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseTexts(data))
                     {
                         table[entry.Key] = entry.Value;
                     }
@@ -652,7 +652,7 @@ namespace RollOfTheScout
                     // Kind 6 replaces all perk sources. Any entry makes BuildClassListLines show
                     // the perk list instead of classes.
                     _remotePerkSources.Clear();
-                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseClassNames(data))
+                    foreach (KeyValuePair<int, string> entry in ClassDisplayNet.ParseTexts(data))
                     {
                         _remotePerkSources[entry.Key] = entry.Value;
                     }

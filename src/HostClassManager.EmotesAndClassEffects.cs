@@ -566,7 +566,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
                 Plugin.Log.LogInfo("[RollOfTheScout] 超然物外：" + Nick(target) + " 免疫潘多拉魔盒。");
                 continue;
             }
-            if (IsPandoraImmune(target))
+            if (IsChallengerPandoraImmune(target))
             {
                 Plugin.Log.LogInfo("[RollOfTheScout] 顶级玩家：" + Nick(target) + " 免疫潘多拉魔盒。");
                 continue;

@@ -429,8 +429,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
 
         // --- 待皓·Veltavan ---
         _veltavanVoiceTimer += dt;
-        var daiVoiceInt = ModConfig.Veltavan.VoiceIntervalSeconds.Value;
-        if (daiVoiceInt > 0f && _veltavanVoiceTimer >= daiVoiceInt)
+        var veltavanVoiceInt = ModConfig.Veltavan.VoiceIntervalSeconds.Value;
+        if (veltavanVoiceInt > 0f && _veltavanVoiceTimer >= veltavanVoiceInt)
         {
             _veltavanVoiceTimer = 0f;
             float voiceStamina = ModConfig.Veltavan.VoiceStamina.Value;
@@ -449,8 +449,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         }
 
         _veltavanSlipTimer += dt;
-        var daiSlipInt = ModConfig.Veltavan.SlipIntervalSeconds.Value;
-        if (daiSlipInt > 0f && _veltavanSlipTimer >= daiSlipInt)
+        var veltavanSlipInt = ModConfig.Veltavan.SlipIntervalSeconds.Value;
+        if (veltavanSlipInt > 0f && _veltavanSlipTimer >= veltavanSlipInt)
         {
             _veltavanSlipTimer = 0f;
             if (_ledger.HasClassInRoom(ClassType.Veltavan))
@@ -465,8 +465,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         }
 
         _veltavanEggTimer += dt;
-        var daiEggInt = ModConfig.Veltavan.ProductionEggIntervalSeconds.Value;
-        if (daiEggInt > 0f && _veltavanEggTimer >= daiEggInt)
+        var veltavanEggInt = ModConfig.Veltavan.ProductionEggIntervalSeconds.Value;
+        if (veltavanEggInt > 0f && _veltavanEggTimer >= veltavanEggInt)
         {
             _veltavanEggTimer = 0f;
             var eggItem = ModConfig.Veltavan.ProductionItem.Value;
@@ -482,8 +482,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         }
 
         _veltavanEggStaminaTimer += dt;
-        var daiEggStaminaInt = ModConfig.Veltavan.ProductionStaminaIntervalSeconds.Value;
-        if (daiEggStaminaInt > 0f && _veltavanEggStaminaTimer >= daiEggStaminaInt)
+        var veltavanEggStaminaInt = ModConfig.Veltavan.ProductionStaminaIntervalSeconds.Value;
+        if (veltavanEggStaminaInt > 0f && _veltavanEggStaminaTimer >= veltavanEggStaminaInt)
         {
             _veltavanEggStaminaTimer = 0f;
             float prodStamina = ModConfig.Veltavan.ProductionStamina.Value;
@@ -504,8 +504,8 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         }
 
         _veltavanAllSameTimer += dt;
-        var daiAllSameInt = ModConfig.Veltavan.AllSameIntervalSeconds.Value;
-        if (daiAllSameInt > 0f && _veltavanAllSameTimer >= daiAllSameInt)
+        var veltavanAllSameInt = ModConfig.Veltavan.AllSameIntervalSeconds.Value;
+        if (veltavanAllSameInt > 0f && _veltavanAllSameTimer >= veltavanAllSameInt)
         {
             _veltavanAllSameTimer = 0f;
             float reducePer = ModConfig.Veltavan.AllSameInjuryReduce.Value;
@@ -854,7 +854,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     }
 
     // 挑战者：TopPlayerPandoraImmune 开时免疫潘多拉诅咒。
-    private bool IsPandoraImmune(Character character)
+    private bool IsChallengerPandoraImmune(Character character)
     {
         if (character == null) return false;
         if (_ledger.GetClass(character) != ClassType.Challenger) return false;

@@ -595,7 +595,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         float petrify = ModConfig.Narcissist.ChemicalPetrify.Value;
         // This status is applied only for a positive amount, while stamina accepts any non-zero
         // amount.
-        if (petrify > 0f) HostApi.ApplyStatus(character, (CharacterAfflictions.STATUSTYPE)13, petrify);
+        if (petrify > 0f) HostApi.ApplyStatus(character, PetrifyStatus, petrify);
 
         Plugin.Log.LogInfo($"[RollOfTheScout] 精致/化学中毒：{Nick(character)} 用完 1 瓶防晒喷雾，额外体力+{stamina * 100f:0.#}、石化+{petrify * 100f:0.#}");
     }

@@ -140,7 +140,7 @@ namespace RollOfTheScout
                         // Skips the caster, dead or transcendent players, and anyone immune to
                         // Pandora.
                         if (other == null || other == p || IsDead(other) || IsTranscendent(other)) continue;
-                        if (IsPandoraImmune(other) || IsMilesPandoraImmune(other)) continue;
+                        if (IsChallengerPandoraImmune(other) || IsMilesPandoraImmune(other)) continue;
                         GrantPandoraBox(other);
                         count++;
                     }
@@ -372,7 +372,7 @@ namespace RollOfTheScout
                 Plugin.Log.LogWarning($"[RollOfTheScout] {reason}：{Nick(p)} 装备 {backpackPrefab} 失败（背包槽未就绪）。");
         }
 
-        /// <summary>当前玩家身上仍有效的复制品记录（按花名匹配）。</summary>
+        /// <summary>当前玩家身上仍有效的复制品记录（按账本 id 匹配）。</summary>
         private ProgrammerCopy GetActiveProgrammerCopy(Character p)
         {
             if (p == null) return null;

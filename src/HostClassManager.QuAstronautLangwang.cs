@@ -317,7 +317,7 @@ namespace RollOfTheScout
 
                 {
 
-                    _quClimbDrainTimer.Remove(id);
+                    _quClimbElapsed.Remove(id);
 
                     continue;
 
@@ -325,7 +325,7 @@ namespace RollOfTheScout
 
 
 
-                _quClimbDrainTimer.TryGetValue(id, out float accumulated);
+                _quClimbElapsed.TryGetValue(id, out float accumulated);
 
                 accumulated += Time.deltaTime;
 
@@ -333,7 +333,7 @@ namespace RollOfTheScout
 
                 {
 
-                    _quClimbDrainTimer[id] = accumulated;
+                    _quClimbElapsed[id] = accumulated;
 
                     continue;
 
@@ -343,7 +343,7 @@ namespace RollOfTheScout
 
                 // The accumulator resets whether or not the interrupt succeeds, so a failed
                 // interrupt waits a full interval before the next try.
-                _quClimbDrainTimer[id] = 0f;
+                _quClimbElapsed[id] = 0f;
 
                 if (InterruptClimbing(character))
 

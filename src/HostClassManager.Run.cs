@@ -325,7 +325,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         _quBlockchainTimer = 0f;
         _quManyTimer = 0f;
         _quDecomposedCount.Clear();
-        _quClimbDrainTimer.Clear();
+        _quClimbElapsed.Clear();
         _astronautBalloonTimer = 0f;
         _nasaTimer = 0f;
         _astronautInitialBalloons.Clear();
@@ -489,7 +489,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
         _quBlockchainTimer = 0f;
         _quManyTimer = 0f;
         _quDecomposedCount.Clear();
-        _quClimbDrainTimer.Clear();
+        _quClimbElapsed.Clear();
         _astronautBalloonTimer = 0f;
         _nasaTimer = 0f;
         _astronautInitialBalloons.Clear();

@@ -94,7 +94,7 @@ public sealed partial class HostClassManager : MonoBehaviour, IOnEventCallback
     private readonly Dictionary<string, MilesFeedIntent> _milesFeedIntent = [];
     private readonly HashSet<string> _quDecomposerItems = [];
     private readonly Dictionary<string, int> _quDecomposedCount = [];
-    private readonly Dictionary<string, float> _quClimbDrainTimer = [];
+    private readonly Dictionary<string, float> _quClimbElapsed = [];
     private readonly HashSet<string> _astronautInitialBalloons = [];
     private readonly Dictionary<string, float[]> _nasaBonusSnapshot = [];
     private readonly Dictionary<string, float[]> _nasaBonusCooldownUntil = [];

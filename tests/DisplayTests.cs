@@ -180,10 +180,10 @@ public class DisplayTests
         var snapshot = new List<KeyValuePair<int, int>> { new(3, 8), new(1, 0) };
         ClassDisplayNet.BroadcastClassIntro(texts);
         ClassDisplayNet.BroadcastClassSnapshot(snapshot);
-        Assert.Equal(texts, ClassDisplayNet.ParseClassNames((string)((object[])Sent197()[0].Content)[2]));
+        Assert.Equal(texts, ClassDisplayNet.ParseTexts((string)((object[])Sent197()[0].Content)[2]));
         Assert.Equal(snapshot, ClassDisplayNet.ParseSnapshot((string)((object[])Sent197()[1].Content)[2]));
-        Assert.Empty(ClassDisplayNet.ParseClassNames("8:5Lit;x"));
-        Assert.Empty(ClassDisplayNet.ParseClassNames("8:%%"));
+        Assert.Empty(ClassDisplayNet.ParseTexts("8:5Lit;x"));
+        Assert.Empty(ClassDisplayNet.ParseTexts("8:%%"));
         Assert.Empty(ClassDisplayNet.ParseSnapshot("1:2;2:M"));
         Assert.Empty(ClassDisplayNet.ParseSnapshot(null));
     }
