@@ -193,7 +193,7 @@ namespace RollOfTheScout
                     }
                     Item prefab = slot.prefab;
                     // Unity's == null also treats destroyed objects as null.
-                    if (!(prefab == null))
+                    if (prefab != null)
                     {
                         string itemName = prefab.gameObject.name;
                         if (IsFoodName(itemName))
